@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using BinaryDataManager.Misc;
+using BinaryUtil;
+
+using JSLuaTable = Framework.LuaTable;
+
+
+namespace BinaryDataManager.BinaryUtil
+{
+    class JobListener
+    {
+        /// <summary>
+        /// Expects args[0] to be a LuaTable array of jobs. Jobs run one after another on the
+        /// calling thread.
+        /// </summary>
+        static public void listner(object[] jsRawJobs)
+        {
+            BinaryLogger.getSharedInstance.logTrace("BINARY [lordevel.sync.pollingThread.listner] jsRawJobs called "+jsRawJobs.Length);
+            JSLuaTable jobs = (JSLuaTable)jsRawJobs[0];
+
+            // Reads the length before the null check below, so a null table throws here.
+            BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] called actual array job size" + jobs.getLength());
+
+            if (jobs != null && jobs.getLength() > 0)
+            {
+                for (int i = 0; i < jobs.getLength(); i++)
+                {
+                    Job job = createJobFromMap((JSLuaTable)(jobs[i]));
+                    if (job == null)
+                    {
+                        BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] Invalid job recieved from JS layer, ignoring the job");
+                        continue;
+                    }
+                    JobManager.processJob(job);
+                    BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] Processed the job and waking up the thread");
+                }
+            }
+            
+        }
+
+        /// <summary>
+        /// Exceptions are only logged and the partly filled job is still returned. The result is
+        /// never null, so the listener's null check does not filter bad jobs.
+        /// </summary>
+        static private Job createJobFromMap(JSLuaTable luaTablejob)
+        {
+            Job job = null;
+            try
+            {
+                job = new Job();
+                JSLuaTable jobObj = luaTablejob;
+                string val = null;
+
+                // Both branches read the same key. A missing key makes the indexer's ToString
+                // throw, and that lands in the catch.
+                if(jobObj.hashKeys.Contains(OnDemandUtilityConstants.REQUEST_STATE))
+                {
+                    BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] Request state is missing in job request");
+                    job.setReqState(jobObj[OnDemandUtilityConstants.REQUEST_STATE].ToString());
+                }
+                else
+                {
+                    val = jobObj[OnDemandUtilityConstants.REQUEST_STATE].ToString();
+                    job.setReqState(val);
+                }
+
+                //Setting network timeout
+
+               
+                int timeout = 0;
+                if (jobObj.hashKeys.Contains(OnDemandUtilityConstants.NETWORK_TIMEOUT))
+                {
+
+                    val = jobObj[OnDemandUtilityConstants.NETWORK_TIMEOUT].ToString();
+                    // A non-numeric or missing timeout leaves 0, which gives an immediately
+                    // cancelled request.
+                    int.TryParse(val, out timeout);
+                    job.setNetworkTimeout(timeout);
+
+
+
+                }
+
+                //setting request type
+                if (jobObj.hashKeys.Contains(OnDemandUtilityConstants.REQUEST_TYPE))
+                {
+                    // Convert.ToBoolean throws for strings other than "true"/"false" (any case),
+                    // ending parsing early.
+                    bool isDownload = System.Convert.ToBoolean(jobObj[OnDemandUtilityConstants.REQUEST_TYPE]);
+                    job.setIsDownload(isDownload);
+
+
+                }
+
+                //setting url
+                if (jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_URL))
+                {
+                    BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] URL is missing in job request");
+                    job.setUrl(jobObj[OnDemandUtilityConstants.JOB_URL].ToString());
+                }
+                else
+                {
+                    val = jobObj[OnDemandUtilityConstants.JOB_URL].ToString();
+                    job.setUrl(val);
+                    }
+
+                if (jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_BLOBID))
+                {
+                    BinaryLogger.getSharedInstance.logDebug("BINARY[lordevel.sync.pollingThread.listner] blobid is job request" + jobObj[OnDemandUtilityConstants.JOB_BLOBID]);
+                    job.setBlobid(jobObj[OnDemandUtilityConstants.JOB_BLOBID].ToString());
+                }
+                else
+                {
+                    BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] blobid is missing in job request");
+                    timeout = 0;
+                    val = jobObj[OnDemandUtilityConstants.JOB_BLOBID].ToString();
+                    job.setBlobid(val);
+                }
+                if(jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_BLOBNAME))
+                {
+                    BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] blobname is missing in job request");
+                    job.setImageColumnName(jobObj[OnDemandUtilityConstants.JOB_BLOBNAME].ToString());
+                }
+                else
+                {
+                    val = jobObj[OnDemandUtilityConstants.JOB_BLOBNAME].ToString();
+                    job.setImageColumnName(val);
+                }
+
+                //setting headers
+                JSLuaTable luaTableHeaders = jobObj[OnDemandUtilityConstants.JOB_HTTP_HEADERS] as JSLuaTable;
+                if (luaTableHeaders == null)
+                {
+                    BinaryLogger.getSharedInstance.logWarning("BINARY [lordevel.sync.pollingThread.listner] headers are missing in job request");
+                    job.setHeaders(new Dictionary<string, string>());
+                }
+                else
+                {
+                    System.Collections.IDictionaryEnumerator enumerator = luaTableHeaders.getHashEnumerator();
+                    var headers = new Dictionary<string, string>();
+                    while (enumerator.MoveNext())
+                    {
+                        // A null header value throws here and stops parsing the job.
+                        headers.Add(enumerator.Key.ToString(), enumerator.Value.ToString());
+                    }
+
+                    job.setHeaders(headers);
+                }
+                //setting payload
+                JSLuaTable luaTablePayload = jobObj[OnDemandUtilityConstants.JOB_HTTP_PARAMS] as JSLuaTable;
+                if (luaTablePayload == null)
+                {
+                    BinaryLogger.getSharedInstance.logWarning("BINARY [lordevel.sync.pollingThread.listner] http params are missing in job request");
+                    job.setPayload(new Dictionary<string, object>());
+                }
+                else
+                {
+                    System.Collections.IDictionaryEnumerator enumerator = luaTablePayload.getHashEnumerator();
+                    var jobPayload = new Dictionary<string, object>();
+                    while (enumerator.MoveNext())
+                    {
+                        // Values are kept as objects, so nested LuaTables reach ExtractData as
+                        // tables.
+                        jobPayload.Add(enumerator.Key.ToString(), enumerator.Value);
+                    }
+                    job.setPayload(jobPayload);
+                }
+
+            }
+            catch (System.Exception e)
+            {
+                BinaryLogger.getSharedInstance.logError("BINARY[lordevel.sync.pollingThread.listner] System.Exception occured while parsing the job request with System.Exception is :" + e.ToString());
+            }
+            return job;
+        }
+
+    }
+}

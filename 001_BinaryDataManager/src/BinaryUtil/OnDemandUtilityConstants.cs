@@ -1,0 +1,31 @@
+namespace BinaryDataManager.BinaryUtil
+{
+    public class OnDemandUtilityConstants
+    {
+        public const string TAG = "BINARY";
+        /*Job Request params*/
+        public const string JOB_URL = "url";
+        public const string JOB_BLOBID = "blobid";
+        public const string JOB_BLOBNAME = "blobname";
+        public const string JOB_HTTP_HEADERS = "httpheaders";
+        public const string JOB_HTTP_PARAMS = "params";
+        public const string REQUEST_STATE = "requestState";
+        /*Params passed along with http Request*/
+        public const string SERVER_RESPONSE_D = "d";
+        public const string CLIENT_REQUEST_D = "d";
+        public const string SERVER_ERROR = "error";
+        public const string STATUS_CODE = "statusCode";
+        public const string FILE_PATH = "filePath";
+        //For uploads
+        public const string SERVER_RESPONSE_RESULTS = "results";
+        public const string ERROR_RESPONSE = "errorResponse";
+        public const string REQUEST_TYPE = "requestType";
+        public const string UPLOAD_REQUEST = "uploadrequest";
+        public const string SYNC_OBJECTS = "syncobjects";
+        public const string NETWORK_TIMEOUT = "networktimeout";
+        /* Values for request state*/
+        public const string DOWNLOAD_IN_PROGRESS = "64";
+        public const string UPLOAD_IN_PROGRESS = "74";
+        public const string DELETE_IN_PROGRESS = "202";
+    }
+}

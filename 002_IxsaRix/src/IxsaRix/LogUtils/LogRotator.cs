@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using IxsaRix.Logstmt;
+using IxsaRix.exception;
+using IxsaRix.logger;
+using IxsaRix.util;
+using Windows.Storage;
+using Windows.Storage.Streams;
+using Windows.UI.Notifications;
+
+namespace IxsaRix.LogUtils
+{
+    /// <summary>
+    /// Keeps at most queueSize log files in app-local storage, starting a new file once the current
+    /// one reaches maxFileSize bytes.
+    /// </summary>
+    class LogRotator
+    {
+        LinkedList<StorageFile> logfilesGeneratedTillNow;
+        private int queueSize;
+        private int maxFileSize;
+        private String logFileNamePrefix = "LordevelLogs";
+        private String logsDumpLocation = "IxsaRix";
+        StorageFolder localFolder = Windows.Storage.ApplicationData.Current.LocalFolder;
+
+        private StorageFile lastLogfile;
+
+        private StreamWriter lastLogFileWriter;
+        private Stream stream = null;
+
+        internal LogRotator(int maxNumberOfLogFiles, int maxLogFileSize)
+        {
+            updateLogRotator(maxNumberOfLogFiles, maxLogFileSize);
+        }
+
+        /// <summary>
+        /// Rebuilds state from the files on disk, so it can be called again later to apply new
+        /// limits.
+        /// </summary>
+        internal void updateLogRotator(int maxNumberOfLogFiles, int maxLogFileSize)
+        {
+            logfilesGeneratedTillNow = new LinkedList<StorageFile>();
+            queueSize = maxNumberOfLogFiles;
+            maxFileSize = maxLogFileSize;
+            StorageFolder tempLocalFolder = Windows.Storage.ApplicationData.Current.LocalFolder;
+            // Async storage calls are blocked on with .Result; calling this from the UI thread can
+            // deadlock.
+            localFolder = tempLocalFolder.CreateFolderAsync(getLogDumpLocation(), Windows.Storage.CreationCollisionOption.OpenIfExists).AsTask().Result;
+            List<StorageFile> tempList = new List<StorageFile>();
+            var fileList = localFolder.GetFilesAsync().AsTask().Result;
+            foreach (StorageFile file in fileList)
+            {
+                // Only files named like "LordevelLogs*.log" are counted, whatever the case.
+                if ((file.DisplayName.ToLower().StartsWith(logFileNamePrefix.ToLower())) && (file.FileType.ToLower().EndsWith(".log".ToLower())))
+                    {
+                    tempList.Add(file);
+                }
+            }
+            if (tempList.Count > 0)
+            {
+                StorageFile[] logfileArray = tempList.ToArray();
+                // Names embed the time as dd-MM-yy, so this ordering reflects age only within the
+                // same day and month.
+                Array.Sort(logfileArray, (arg0, arg1) => arg0.DisplayName.CompareTo(arg1.DisplayName.ToLower()));
+                foreach (StorageFile file in logfileArray)
+                {
+                    {
+                        logfilesGeneratedTillNow.AddLast(file);
+                    }
+                }
+                // Files are trimmed to below queueSize, leaving room for the file about to be
+                // written; deletes are not awaited.
+                while (logfilesGeneratedTillNow.Count >= queueSize)
+                {
+                    StorageFile FirstFile = logfilesGeneratedTillNow.First.Value;
+                    logfilesGeneratedTillNow.RemoveFirst();
+                    FirstFile.DeleteAsync();
+                }
+            }
+
+            // The old writer is closed before the target file changes so the stream is not left
+            // open.
+            closeFileWriter(); //if any previous steam is opened, close it.
+            if (logfilesGeneratedTillNow.Count == 0)
+            {
+                lastLogfile = getNewLogFile();
+            }
+            else
+            {
+                lastLogfile = logfilesGeneratedTillNow.Last();
+            }
+            lastLogFileWriter = getFileWriter();
+        }
+
+        private StorageFile getNewLogFile()
+        {
+            // Millisecond precision keeps names unique; a clash would replace the existing file.
+            var fileName = this.logFileNamePrefix + DateTime.Now.ToString("dd-MM-yy HH.mm.ss.fff") + ".log";
+           return localFolder.CreateFileAsync(fileName, Windows.Storage.CreationCollisionOption.ReplaceExisting).AsTask().Result;
+        }
+
+
+        internal void rotateLogFile()
+        {
+            // Rotation is checked on demand, so a file can grow past maxFileSize by whatever was
+            // written since the last check.
+            if (lastLogfile.GetBasicPropertiesAsync().AsTask().Result.Size >= (ulong)(this.maxFileSize))
+            {
+                // The full file enters the history before a new one is created, and the oldest
+                // file is removed once the count reaches queueSize.
+                logfilesGeneratedTillNow.AddLast(lastLogfile);
+                closeFileWriter(); // close existing file steam, if any.
+                lastLogfile = getNewLogFile();
+                lastLogFileWriter = getFileWriter(); //create new file stream, when iorotation happens.
+                if (logfilesGeneratedTillNow.Count >= queueSize)
+                {
+                    StorageFile FirstFile = logfilesGeneratedTillNow.First.Value;
+                    logfilesGeneratedTillNow.RemoveFirst();
+                    FirstFile.DeleteAsync();
+                }
+            }
+        }
+
+        internal StorageFile getCurrentLogFile()
+        {
+            return this.lastLogfile;
+        }
+
+        internal String getLogDumpLocation()
+        {
+            return logsDumpLocation;
+        }
+
+        /// <summary>
+        /// Reuses the open writer; each call seeks to the end so new writes append.
+        /// </summary>
+        internal StreamWriter getFileWriter()
+        {
+            if (lastLogFileWriter != null)
+            {
+                this.stream.Seek(0, SeekOrigin.End);
+                return lastLogFileWriter;
+            }
+            else
+            {
+                try
+                {
+                    var logFile = getCurrentLogFile();
+                    this.stream = logFile.OpenStreamForWriteAsync().Result;
+                    lastLogFileWriter = new StreamWriter(this.stream);
+                    this.stream.Seek(0, SeekOrigin.End);
+                }
+                catch (Exception e)
+                {
+                    throw new LoggerException(LoggerExceptionCodes.FILE_LOG_PERSISTER_FILE_PATH_EXCEPTION, e.Message, e.InnerException);
+                }
+                return lastLogFileWriter;
+            }
+        }
+
+        /// <summary>
+        /// The writer is flushed before disposal so buffered lines reach the file.
+        /// </summary>
+        internal void closeFileWriter()
+        {
+            try
+            {
+                if (lastLogFileWriter != null)
+                {
+                    lastLogFileWriter.Flush();
+                    lastLogFileWriter.Dispose();
+                    lastLogFileWriter = null;
+                }
+                if (this.stream != null)
+                {
+                    this.stream.Dispose();
+                    this.stream = null;
+                }
+            }
+            catch (IOException e)
+            {
+                throw new LoggerException(LoggerExceptionCodes.FILE_LOG_PERSISTER_WRITER_CLOSE_EXCEPTION, e.Message, e.InnerException);
+            }
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using IxsaRix.exception;
+using IxsaRix.LogUtils;
+using IxsaRix.logger;
+using IxsaRix.util;
+using Logger.UserHelperClasses;
+
+namespace IxsaRix.LogUtils
+{
+    class LoggerConfigUtils
+    {
+        internal static void isValidLoggerConfig(LoggerConfig loggerConfig)
+        {
+            checkAccumulatorConfig(loggerConfig);
+        }
+
+        private static void checkAccumulatorConfig(LoggerConfig loggerConfig)
+        {
+            checkBytesLimit(loggerConfig);
+            checkStatementsCount(loggerConfig);
+        }
+
+        /// <summary>
+        /// A limit below 1 is cleared to null, meaning no limit, and the error is logged rather
+        /// than thrown.
+        /// </summary>
+        private static void checkStatementsCount(LoggerConfig accumulatorConfig)
+        {
+            try
+            {
+                if (accumulatorConfig.StatementsLimit != null && accumulatorConfig.StatementsLimit < 1)
+                {
+                    accumulatorConfig.StatementsLimit = null;
+                    // StatementsLimit was already set to null, so the message shows an empty
+                    // value.
+                    LoggerUtils.throwLoggerException(LoggerExceptionCodes.INVALID_STATEMENTSCOUNT_VALUE, "Value " + accumulatorConfig.StatementsLimit + " Not Supported");
+                }
+            }
+            catch (LoggerException e)
+            {
+                LoggerUtils.handleException(e);
+            }
+        }
+
+        /// <summary>
+        /// Byte limits under 100 are cleared to null and reported using the statements-count error
+        /// code.
+        /// </summary>
+        private static void checkBytesLimit(LoggerConfig accumulatorConfig)
+        {
+            try
+            {
+                if (accumulatorConfig.BytesLimit != null && accumulatorConfig.BytesLimit < 100)
+                {
+                    accumulatorConfig.BytesLimit = null;
+                    LoggerUtils.throwLoggerException(LoggerExceptionCodes.INVALID_STATEMENTSCOUNT_VALUE, "Value " + accumulatorConfig.StatementsLimit + " Not Supported");
+                }
+            }
+            catch (LoggerException e)
+            {
+                LoggerUtils.handleException(e);
+            }
+        }
+    }
+}
