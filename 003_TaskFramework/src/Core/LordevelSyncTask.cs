@@ -577,8 +577,7 @@ namespace TaskFramework.Core
             errorContext.Clear();
             errorContext.AddOrUpdateDictionary(TaskConstants.ERROR_CONTEXT, new List<Exception>());
 
-            // The returned value is discarded, so taskBitMap is not changed here.
-            TaskUtils.resetAllBits(taskBitMap);
+            taskBitMap = TaskUtils.resetAllBits(taskBitMap);
         }
 
         /// <summary>
