@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
+using IxsaRix.Core;
+using Stubs;
 using TaskFramework.Constants;
 using TaskFramework.Core;
 
@@ -24,6 +28,39 @@ namespace Example
         public static void Main()
         {
             RunCompositeTask();
+            using (SyncServer server = new SyncServer(Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "server")))
+            {
+                RunLogger(server);
+            }
+        }
+
+        private static void RunLogger(SyncServer server)
+        {
+            LordevelJSFacade.setConfig(new Dictionary<object, object>
+            {
+                { "appInfo", new Dictionary<object, object> { { "appID", "example" }, { "appVersion", "1.0" } } },
+                { "logFilterConfig", new Dictionary<object, object> { { "logLevel", 4 } } },
+                { "activatedPersistorList", 7 },
+                { "persistors", new List<object>
+                    {
+                        new Dictionary<object, object> { { "type", 1 }, { "properties", new Dictionary<object, object> { { "maxFileSize", 10240 }, { "maxNumberOfLogFiles", 2 } } } },
+                        new Dictionary<object, object> { { "type", 4 }, { "properties", new Dictionary<object, object> { { "URL", server.BaseUrl + "deviceLogs" } } } }
+                    }
+                }
+            });
+            LordevelJSFacade.setClaimsToken("example-token");
+            LordevelJSFacade logger = new LordevelJSFacade("example");
+            logger.logDebug(new Dictionary<object, object> { { "message", "a debug line, below the level" } });
+            logger.logInfo(new Dictionary<object, object> { { "message", "an info line" } });
+            logger.logWarning(new Dictionary<object, object> { { "message", "a warning line" } });
+            logger.logError(new Dictionary<object, object> { { "message", "an error line" } });
+            LordevelJSFacade.flush();
+
+            string logFolder = Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "IxsaRix");
+            bool received = server.WaitForRequests(1);
+            for (int waited = 0; waited < 300 && !Directory.GetFiles(logFolder, "*.log").Any(f => new FileInfo(f).Length > 0); waited++) Thread.Sleep(100);
+            Console.WriteLine("Logger: log file " + Directory.GetFiles(logFolder, "*.log").OrderBy(f => File.GetLastWriteTimeUtc(f)).LastOrDefault());
+            Console.WriteLine("Logger: the server received " + (received ? File.ReadAllText(server.Received()[0].BodyFile) : "nothing"));
         }
 
         private static LordevelSyncTask Step(string key, string value)

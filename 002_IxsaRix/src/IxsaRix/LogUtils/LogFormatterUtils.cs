@@ -3,7 +3,6 @@ using IxsaRix.Constants;
 using IxsaRix.exception;
 using IxsaRix.Logstmt;
 using IxsaRix.logger;
-using IxsaRix.util;
 using Logger.LogUtils;
 
 namespace IxsaRix.LogUtils
@@ -11,23 +10,18 @@ namespace IxsaRix.LogUtils
     class LogFormatterUtils
     {       
         /// <summary>
-        /// ignoreConfig selects an ISO-style stamp with offset and no zone name; otherwise a local
-        /// style is used with the zone name appended.
+        /// ignoreConfig selects an ISO-style stamp with offset and no zone name; otherwise the
+        /// configured time format is used with the zone name appended.
         /// </summary>
         internal static String formatString(LogStatement statement, bool ignoreConfig)
         {
             TimeZonePreferences timeZonePref = LoggerGlobals.TimeZone;
-            // This configured format is always overwritten below.
             String timeStampFormat = LoggerGlobals.TimeFormat;
             String timeZone = "";
 
             if (ignoreConfig)
             {
                 timeStampFormat = "yyyy-MM-dd'T'HH:mm:ss.fffzzz";
-            }
-            else
-            {
-                timeStampFormat = "dd-MM-yyyy HH.mm.ss.fff";
             }
 
             DateTime date = statement.GetDate();

@@ -1,8 +1,7 @@
 using System;
 using IxsaRix.exception;
 using IxsaRix.logger;
-using IxsaRix.Constants.Loglevel;
-using IxsaRix.util;
+using static IxsaRix.Constants.Loglevel;
 
 namespace IxsaRix.LogUtils
 {

@@ -5,10 +5,7 @@ using System.IO;
 using IxsaRix.Logstmt;
 using IxsaRix.exception;
 using IxsaRix.logger;
-using IxsaRix.util;
 using Windows.Storage;
-using Windows.Storage.Streams;
-using Windows.UI.Notifications;
 
 namespace IxsaRix.LogUtils
 {

@@ -1,7 +1,6 @@
 using IxsaRix.exception;
 using IxsaRix.LogUtils;
 using IxsaRix.logger;
-using IxsaRix.util;
 using Logger.UserHelperClasses;
 
 namespace IxsaRix.LogUtils

@@ -1,7 +1,8 @@
 using System;
 using IxsaRix.Constants;
-using IxsaRix.Constants.Loglevel;
+using static IxsaRix.Constants.Loglevel;
 using IxsaRix.Logstmt;
+using IxsaRix.exception;
 using IxsaRix.logger;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,11 +43,12 @@ namespace IxsaRix.LogUtils
         }
 
         /// <summary>
-        /// Both log overloads have empty bodies, so every message routed through here is discarded.
+        /// Both log overloads write the line to standard output, the tag before the text.
         /// </summary>
         internal static void log(String message)
         {
             try{
+                Console.WriteLine(message);
             }
             catch (Exception)
             {
@@ -55,6 +57,7 @@ namespace IxsaRix.LogUtils
         internal static void log(String tag, String str)
         {
             try{
+                Console.WriteLine(tag + " " + str);
             }
             catch (Exception)
             {

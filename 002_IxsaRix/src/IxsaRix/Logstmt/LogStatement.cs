@@ -1,10 +1,8 @@
-using IxsaRix.Constants.Loglevel;
+using static IxsaRix.Constants.Loglevel;
 using IxsaRix.exception;
 using IxsaRix.logger;
 using System;
 using System.Collections.Generic;
-using Windows.ApplicationModel;
-using Windows.Security.Credentials.UI;
 using Windows.Security.ExchangeActiveSyncProvisioning;
 
 namespace IxsaRix.Logstmt

@@ -8,7 +8,7 @@ using IxsaRix.NetworkPersistor;
 using IxsaRix.PersistentFactory;
 using Logger.LogUtils;
 using IxsaRix.LogUtils;
-using IxsaRix.Constants.Loglevel;
+using static IxsaRix.Constants.Loglevel;
 using System;
 using System.Collections.Generic;
 using Logger.UserHelperClasses;
@@ -78,7 +78,7 @@ namespace IxsaRix.loggerengine
 
             if (config.TimeZone != null)
             {
-                LoggerGlobals.TimeZone = (int)config.TimeZone;
+                LoggerGlobals.TimeZone = config.TimeZone.Value;
             }
             if (config.TimeFormat != null)
             {

@@ -7,7 +7,7 @@ using Logger.LogUtils;
 using Logger.UserHelperClasses;
 using System.IO;
 using System.Runtime.CompilerServices;
-using IxsaRix.Constants.Loglevel;
+using static IxsaRix.Constants.Loglevel;
 using IxsaRix.Core;
 
 namespace Logger.Core

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Integration.IxsaRix.UI.ThreadHelpers;
 using IxsaRix.Constants;
 using IxsaRix.logger;
 
