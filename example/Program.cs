@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using BinaryDataManager.FFI;
+using Framework;
 using IxsaRix.Core;
+using Microsoft.Data.Sqlite;
 using Stubs;
 using TaskFramework.Constants;
 using TaskFramework.Core;
@@ -25,13 +28,73 @@ namespace Example
             }
         }
 
+        /// <summary>
+        /// A script callback that prints the table it is given.
+        /// </summary>
+        private class PrintingCallback : IJSFunction
+        {
+            public readonly AutoResetEvent Called = new AutoResetEvent(false);
+            public LuaTable Table;
+            private readonly string name;
+
+            public PrintingCallback(string name)
+            {
+                this.name = name;
+            }
+
+            public object[] doExecuteClosure(object[] args, bool runAsync = true)
+            {
+                Table = (LuaTable)args[0];
+                Console.WriteLine("Binary data manager: " + name + " " + Table);
+                Called.Set();
+                return null;
+            }
+        }
+
         public static void Main()
         {
             RunCompositeTask();
             using (SyncServer server = new SyncServer(Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "server")))
             {
                 RunLogger(server);
+                RunBinaryDownload(server);
             }
+        }
+
+        private static void RunBinaryDownload(SyncServer server)
+        {
+            string local = Windows.Storage.ApplicationData.Current.LocalFolder.Path;
+            byte[] sample = new byte[50000];
+            new Random(7).NextBytes(sample);
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(server.Folder, "scope", "photos")).FullName, "p1"), sample);
+
+            string db = Path.Combine(local, "example.db");
+            File.Delete(db);
+            using (SqliteConnection connection = new SqliteConnection("Data Source=" + db + ";Pooling=False"))
+            {
+                connection.Open();
+                SqliteCommand command = connection.CreateCommand();
+                command.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema", "BlobStoreManager.sql"))
+                    + "CREATE TABLE photos (id TEXT PRIMARY KEY, name TEXT, blobref_image TEXT); INSERT INTO photos (id, name) VALUES ('p1', 'a sample photo');";
+                command.ExecuteNonQuery();
+            }
+
+            LuaTable pk = new LuaTable();
+            pk.setTable("id", "p1");
+            LuaTable config = new LuaTable();
+            config.setTable("url", server.BaseUrl);
+            config.setTable("scope", "scope");
+            config.setTable("chunkSize", 16384.0);
+            PrintingCallback success = new PrintingCallback("success");
+            PrintingCallback error = new PrintingCallback("error");
+
+            BinaryDataFFI.CreateTask("example.db", "photos", "image", pk, config, success, error);
+            WaitHandle.WaitAny(new WaitHandle[] { success.Called, error.Called }, TimeSpan.FromSeconds(30));
+            BinaryDataFFI.StartDownload((string)success.Table?["BlobID"], success, error);
+            WaitHandle.WaitAny(new WaitHandle[] { success.Called, error.Called }, TimeSpan.FromSeconds(30));
+            BinaryDataFFI.getBinaryDataFilePath("example.db", "photos", "image", pk, success, error);
+            string filePath = (string)success.Table?["FilePath"];
+            Console.WriteLine("Binary data manager: the downloaded file " + (filePath != null && File.ReadAllBytes(filePath).SequenceEqual(sample) ? "matches" : "does not match") + " the server's");
         }
 
         private static void RunLogger(SyncServer server)

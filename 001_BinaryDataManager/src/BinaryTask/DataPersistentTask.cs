@@ -130,13 +130,14 @@ namespace BinaryDataManager.BinaryTask
             {
 
                 // A running-to-running event means the network task's output changed, which
-                // carries a new part. Any other pair is a state change.
+                // carries a new part, read from the event's own context. Any other pair is a state
+                // change.
                 if (isContextChangedEvent(taskEvent))
                 {
                     Chunk chunk = null;
-                    if (eventSourceTask.OutputContext.ContainsKey("DataChunk"))
+                    if (taskEvent.getOutputContext().ContainsKey("DataChunk"))
                     {
-                        chunk = (Chunk)eventSourceTask.OutputContext["DataChunk"];
+                        chunk = (Chunk)taskEvent.getOutputContext()["DataChunk"];
                     }
                     else
                     {
@@ -147,9 +148,9 @@ namespace BinaryDataManager.BinaryTask
                     // have not yet been written.
                     totalBytesDownloaded += chunk.getChunkBuffer().Length;
                     BinaryLogger.getSharedInstance.logDebug("[DataPersistentTask - taskEventReceived] Added chunk with offset " + chunk.getOffset() + " to the queue..");
-                    if (eventSourceTask.OutputContext.ContainsKey(BinaryConstants.TOTAL_FILE_SIZE))
+                    if (taskEvent.getOutputContext().ContainsKey(BinaryConstants.TOTAL_FILE_SIZE))
                     {
-                        totalFileSize = (int)eventSourceTask.OutputContext[BinaryConstants.TOTAL_FILE_SIZE];
+                        totalFileSize = (int)taskEvent.getOutputContext()[BinaryConstants.TOTAL_FILE_SIZE];
                     }
                     else
                     {
@@ -158,9 +159,9 @@ namespace BinaryDataManager.BinaryTask
                         totalFileSize = 0;
                     }
                     bool isCompleted = false;
-                    if (eventSourceTask.OutputContext.ContainsKey("IsDownloadComplete"))
+                    if (taskEvent.getOutputContext().ContainsKey("IsDownloadComplete"))
                     {
-                        isCompleted = (bool)eventSourceTask.OutputContext["IsDownloadComplete"];
+                        isCompleted = (bool)taskEvent.getOutputContext()["IsDownloadComplete"];
                     }
                     // The end marker is queued either when this part's end byte reaches the total
                     // file size, or when the source reports the download as complete.
@@ -190,10 +191,10 @@ namespace BinaryDataManager.BinaryTask
                             setState(TaskState.QUEUED);
                             break;
                         case TaskState.ERRORED:
-                            queue.Add(getEmptyChunk());
                             // The error context is copied so that it outlives the network task's
-                            // own dictionary.
+                            // own dictionary, before the end marker lets the writer end the task.
                             errorContext = new Dictionary<string, object>(taskEvent.getErrorContext());
+                            queue.Add(getEmptyChunk());
                             break;
                     }
 

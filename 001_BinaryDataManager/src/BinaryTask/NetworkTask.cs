@@ -294,6 +294,8 @@ namespace BinaryDataManager.BinaryTask
                     {
                         //If data is downloaded in single chunk and not by range set outputContext here.
                         Chunk chunk = new Chunk(responseData, 0, responseData.Length);
+                        // Each part goes out in a dictionary of its own, so the event keeps it.
+                        outputContext = new Dictionary<string, Object>(outputContext);
                         BinaryLogger.getSharedInstance.logDebug("[NetworkTask - onHttpResponse] Size of total file downloaded.. "+ httpClient.GetResponse().Length);
                         ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("DataChunk", chunk);
                         ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("IsDownloadComplete", true);
@@ -318,6 +320,7 @@ namespace BinaryDataManager.BinaryTask
                     // The chunk's offsets are taken before updateDownloadedBytes runs, so they
                     // cover this chunk's bytes in the file, such as 1000000 to 2000000.
                     Chunk binaryPayload = new Chunk(responseData, totalBytesDownloaded, totalBytesDownloaded + responseData.Length);
+                    outputContext = new Dictionary<string, Object>(outputContext);
                     ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("DataChunk", binaryPayload);
                     ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("TotalFileSize", totalFileSize);
                     // An empty partial reply is the end signal when the size is unknown, and

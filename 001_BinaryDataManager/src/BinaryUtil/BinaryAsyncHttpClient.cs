@@ -17,6 +17,8 @@ using Framework;
 
 namespace BinaryDataManager.BinaryUtil
 {
+    using Exception = System.Exception;
+
     /// <summary>
     /// Sends one job at a time as a POST. Request, client and response are held in fields, so a
     /// job's request and response live here until the next job replaces them.

@@ -2,7 +2,6 @@ using BinaryDataManager.Misc;
 using JSDecl = Framework.IJSFunction;
 using System.Threading.Tasks;
 using Framework;
-using Framework.Crypto;
 using Windows.Data.Json;
 using Windows.Storage;
 using System.Runtime.Serialization.Json;

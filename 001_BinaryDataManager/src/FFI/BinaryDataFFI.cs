@@ -6,6 +6,8 @@ using BinaryDataManager.Misc;
 
 namespace BinaryDataManager.FFI
 {
+    using Exception = System.Exception;
+
     /// <summary>
     /// Static bridge between the scripting layer and the binary data manager. Every asynchronous
     /// call reports its result as exactly one script table, passed to either the success callback

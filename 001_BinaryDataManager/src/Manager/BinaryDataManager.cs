@@ -10,7 +10,7 @@ using BinaryDataManager.Constants;
 using BinaryDataManager.Exception;
 using BinaryDataManager.Misc;
 using CollectionUtility;
-using static BinaryDataHandler;
+using static BinaryDataManager.Manager.BinaryDataHandler;
 namespace BinaryDataManager.Manager
 { 
     public class BinaryDataManager : ITaskListener{

@@ -45,6 +45,8 @@ namespace TaskFramework.Core
         protected long taskBitMap;
         private TaskState state;
         private Object Lock = new object();
+        private Object notificationLock = new object();
+        private Task lastNotification = Task.CompletedTask;
 
         protected HashSet<ITaskListener> listeners;
         protected DependencyMatrix dependencyMatrix;
@@ -265,8 +267,8 @@ namespace TaskFramework.Core
 
         private void sendNotificationToSubscribers(TaskState previousState, TaskState currentState)
         {
-            // Listeners run on their own thread-pool tasks, so delivery order across listeners and
-            // events is not guaranteed.
+            // Listeners run on thread-pool tasks chained one after another, so they see this task's
+            // events in the order they happened.
             if (listeners != null && listeners.Count() > 0)
             {
                 // A fresh dictionary per event, so the ContainsKey branches always take the Add
@@ -302,10 +304,13 @@ namespace TaskFramework.Core
 
                 TaskEvent Tevent = new TaskEvent(this, previousState, currentState, dictionary);
 
-                foreach (ITaskListener eachListener in listeners)
+                lock (notificationLock)
                 {
-                    ITaskListener currentListener = eachListener;
-                    new Task(() => currentListener.taskEventReceived(Tevent)).Start();
+                    foreach (ITaskListener eachListener in listeners)
+                    {
+                        ITaskListener currentListener = eachListener;
+                        lastNotification = lastNotification.ContinueWith(previous => currentListener.taskEventReceived(Tevent));
+                    }
                 }
             }
         }
