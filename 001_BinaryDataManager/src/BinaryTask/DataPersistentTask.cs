@@ -181,6 +181,7 @@ namespace BinaryDataManager.BinaryTask
                             queue.Add(getEmptyChunk());
                             break;
                         case TaskState.PAUSED:
+                        case TaskState.ABORTED:
                             queue.Add(getEmptyChunk());
                             break;
                         case TaskState.QUEUED:

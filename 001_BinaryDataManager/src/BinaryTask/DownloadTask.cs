@@ -120,7 +120,7 @@ namespace BinaryDataManager.BinaryTask
         {
             LordevelSyncTask eventSourceTask = taskEvent.getEventSourceTask();
             // The persister ends in every case. The network task's state tells whether the
-            // download paused, was requeued, failed or finished.
+            // download paused, was requeued, was stopped, failed or finished.
             switch (networkTask.getState)
             {
                 case TaskState.PAUSED:
@@ -128,6 +128,9 @@ namespace BinaryDataManager.BinaryTask
                     break;
                 case TaskState.QUEUED:
                     setState(TaskState.QUEUED);
+                    break;
+                case TaskState.ABORTED:
+                    setState(TaskState.STOPPED);
                     break;
                 case TaskState.ERRORED:
                     BinaryLogger.getSharedInstance.logWarning("[DownloadTask taskEventReceived] Error context is " + taskEvent.getErrorContext());

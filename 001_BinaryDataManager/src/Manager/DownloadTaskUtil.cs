@@ -108,7 +108,7 @@ namespace BinaryDataManager.Manager
                 if (SQLiteUtil.ExecuteUpdate(sqlite, tableName, updateParams, whereClause) == 1)
                 {
                     Dictionary<string, string> deleteFilter = new Dictionary<string, string> { { "id", blobId } };
-                    int rowsAffected = SQLiteUtil.ExecuteDelete(sqlite, tableName, deleteFilter);
+                    int rowsAffected = SQLiteUtil.ExecuteDelete(sqlite, "konysyncBLOBSTOREMANAGER", deleteFilter);
                     return rowsAffected;
                 }
                 return 0;

@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BinaryDataManager.FFI;
+using Framework;
+using Stubs;
+using Xunit;
+
+namespace Tests
+{
+    public class DownloadControlTests
+    {
+        private const int Size = 2 * 1024 * 1024;
+        private const double Chunk = 16384.0;
+
+        private static string create(BinaryStore store, string id)
+        {
+            ScriptCall call = new ScriptCall();
+            BinaryDataFFI.CreateTask(BinaryStore.Db, BinaryStore.Table, "image", store.Pk(id), store.DownloadConfig(Chunk), call.Success, call.Error);
+            return (string)call.Next(true)["BlobID"];
+        }
+
+        /// <summary>
+        /// Waits until the server has seen a few more requests, so the download is under way.
+        /// </summary>
+        private static void whileRunning(SyncServer server)
+        {
+            Assert.True(server.WaitForRequests(server.Received().Count + 5));
+        }
+
+        /// <summary>
+        /// The request count once requests that were on their way have arrived, checked to stay.
+        /// </summary>
+        private static int settledRequests(SyncServer server)
+        {
+            Thread.Sleep(300);
+            int count = server.Received().Count;
+            Thread.Sleep(700);
+            Assert.Equal(count, server.Received().Count);
+            return count;
+        }
+
+        [Fact]
+        public void PauseStopsRequestsAndResumeGoesOnFromTheBytesOnDisk()
+        {
+            using (BinaryStore store = new BinaryStore())
+            {
+                byte[] expected = store.AddRecord("big", Size);
+                string blobId = create(store, "big");
+                ScriptCall finished = new ScriptCall();
+                BinaryDataFFI.StartDownload(blobId, finished.Success, finished.Error);
+                string filePath = Path.Combine(store.Local.Path, "binaries", blobId);
+
+                for (int round = 0; round < 2; round++)
+                {
+                    whileRunning(store.Server);
+                    ScriptCall pause = new ScriptCall();
+                    BinaryDataFFI.PauseDownload(blobId, pause.Success, pause.Error);
+                    Assert.Equal(blobId, pause.Next(true)["BlobID"]);
+                    int requests = settledRequests(store.Server);
+
+                    Assert.Equal("2", store.BlobRow(blobId, "state"));
+                    byte[] partial = File.ReadAllBytes(filePath);
+                    Assert.InRange(partial.Length, 1, Size - 1);
+                    Assert.True(expected.Take(partial.Length).SequenceEqual(partial), "the partial file is not the server's first bytes");
+
+                    ScriptCall resume = new ScriptCall();
+                    BinaryDataFFI.ResumeDownload(blobId, resume.Success, resume.Error);
+                    finished = resume;
+                    Assert.True(store.Server.WaitForRequests(requests + 1));
+                    Assert.StartsWith("bytes=" + partial.Length + "-", store.Server.Received()[requests].Headers["Range"]);
+                }
+
+                LuaTable done = finished.Next(true);
+                Assert.Equal(blobId, done["BlobID"]);
+                Assert.True(expected.SequenceEqual(File.ReadAllBytes((string)done["FilePath"])), "the resumed file differs");
+
+                ScriptCall notRunning = new ScriptCall();
+                BinaryDataFFI.PauseDownload(blobId, notRunning.Success, notRunning.Error);
+                notRunning.Next(false);
+            }
+        }
+
+        [Fact]
+        public void CancelStopsRequestsAndForgetsTheBlob()
+        {
+            using (BinaryStore store = new BinaryStore())
+            {
+                store.AddRecord("big", Size);
+                string blobId = create(store, "big");
+                ScriptCall download = new ScriptCall();
+                BinaryDataFFI.StartDownload(blobId, download.Success, download.Error);
+                whileRunning(store.Server);
+
+                ScriptCall cancel = new ScriptCall();
+                BinaryDataFFI.CancelDownload(blobId, cancel.Success, cancel.Error);
+                LuaTable cancelled = cancel.Next(true);
+                Assert.Equal(0, cancelled.getLength());
+                Assert.Empty(cancelled.hashKeys);
+                settledRequests(store.Server);
+
+                Assert.NotEqual(blobId, store.Sql("SELECT blobref_image FROM photos WHERE id = 'big'"));
+                Assert.Equal("photo big", store.Sql("SELECT name FROM photos WHERE id = 'big'"));
+                Assert.Null(store.BlobRow(blobId, "id"));
+                Assert.True(download.Idle(500));
+
+                ScriptCall never = new ScriptCall();
+                BinaryDataFFI.CancelDownload("424242", never.Success, never.Error);
+                never.Next(false);
+            }
+        }
+    }
+}
