@@ -163,13 +163,12 @@ namespace BinaryDataManager.BinaryTask
                     {
                         isCompleted = (bool)taskEvent.getOutputContext()["IsDownloadComplete"];
                     }
-                    // The end marker is queued either when this part's end byte reaches the total
-                    // file size, or when the source reports the download as complete.
+                    // The last part queues no end marker: the network task's completed state
+                    // follows it and queues one, so DownloadTask reads that state when this task
+                    // ends.
                     if ((totalFileSize == chunk.getEndByte()) || (isCompleted))
                     {
                         BinaryLogger.getSharedInstance.logTrace("[DataPersistentTask - taskEventReceived] Total file size is downloaded or recevied downloadComplete flag.");
-                        // adding empty chunk to end the data persister task
-                        queue.Add(getEmptyChunk());
                     }
                 }
                 else

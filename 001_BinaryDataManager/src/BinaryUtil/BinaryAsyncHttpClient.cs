@@ -128,7 +128,7 @@ namespace BinaryDataManager.BinaryUtil
             // If ExtractData returns null after reporting an error, the null reaches SetFormData.
             SetFormData(ExtractData(job.getPayload(), job));
 
-            SendRequest();
+            SendRequest(job);
 
 
         }
@@ -329,19 +329,30 @@ namespace BinaryDataManager.BinaryUtil
         {
             Cancellationtokensource = new CancellationTokenSource(timeout);
         }
-        public void SendRequest()
+        /// <summary>
+        /// Hands the outcome to the universal callbacks in the error path's shape: a success
+        /// status with the body under SERVER_RESPONSE_RESULTS, any other status or no response
+        /// with the body or the reason under ERROR_RESPONSE.
+        /// </summary>
+        public void SendRequest(Job job)
         {
+            Dictionary<String, String> result = new Dictionary<string, string> { { OnDemandUtilityConstants.JOB_BLOBID, job.getBlobid() }, { OnDemandUtilityConstants.REQUEST_STATE, job.getReqState() } };
             try
             {
                 // Blocks on .Result. Exceptions come wrapped in AggregateException, and
                 // BuildErrors unwraps them with GetBaseException.
                 ResponseMessage = Client.SendRequestAsync(RequestMessage).AsTask<HttpResponseMessage, HttpProgress>(Cancellationtokensource.Token).Result;
+                result[OnDemandUtilityConstants.STATUS_CODE] = ((int)ResponseMessage.StatusCode).ToString();
+                result[ResponseMessage.IsSuccessStatusCode ? OnDemandUtilityConstants.SERVER_RESPONSE_RESULTS : OnDemandUtilityConstants.ERROR_RESPONSE] = ResponseMessage.Content.ReadAsStringAsync().Result;
             }
             catch (Exception ex)
             {
                 BuildErrors(ex);
+                result[OnDemandUtilityConstants.STATUS_CODE] = "0";
+                result[OnDemandUtilityConstants.ERROR_RESPONSE] = ex.GetBaseException().Message;
             }
-
+            IJSFunction callback = result.ContainsKey(OnDemandUtilityConstants.SERVER_RESPONSE_RESULTS) ? RegisteredCallbackUtility.getUniversalSucessCallbackHandler() : RegisteredCallbackUtility.getUniversalErrorCallbackHandler();
+            callback?.doExecuteClosure(new Object[] { result }, false);
         }
 
 

@@ -39,7 +39,7 @@ namespace BinaryDataManager.BinaryUtil
                 //Отримуємо старий файл
                 StorageFile OldFile = StorageFile.GetFileFromPathAsync(OldFilePath).AsTask().Result;
                 //Перейменовуємо файл використовуючи нову назву
-                await OldFile.RenameAsync(NewFilePath.Substring(storagefolder.Path.Length + 2));
+                await OldFile.RenameAsync(NewFilePath.Substring(storagefolder.Path.Length).TrimStart('\\', '/'));
                 return true;
             }
             catch (BinaryDataManager.Exception.BinaryDataException e)
@@ -256,7 +256,7 @@ namespace BinaryDataManager.BinaryUtil
                 string base64 = GetBase64FromFile(base64FilePath);
                 // Converted to a name relative to storagefolder for CreateFileAsync; the method
                 // returns this relative form, not a full path.
-                sourceFilePath = sourceFilePath.Substring(storagefolder.Path.Length + 2);
+                sourceFilePath = sourceFilePath.Substring(storagefolder.Path.Length).TrimStart('\\', '/');
 
                 // ReplaceExisting truncates an earlier decoded copy, unlike SaveBase64File.
                 StorageFile dstFile = storagefolder.CreateFileAsync(sourceFilePath, Windows.Storage.CreationCollisionOption

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BinaryDataManager.BinaryUtil;
+using Framework;
+using Xunit;
+
+namespace Tests
+{
+    public class BlobStoreUtilTests
+    {
+        [Fact]
+        public void FileHelpersSaveReadDecodeRenameAndDelete()
+        {
+            using (LocalFolder local = new LocalFolder())
+            {
+                string blobs = Path.Combine(local.Path, "binaries");
+                Assert.True(BlobStoreUtil.CreateBlobsDir());
+                Assert.True(Directory.Exists(blobs));
+
+                byte[] bytes = { 9, 8, 7, 6, 5 };
+                string saved = BlobStoreUtil.SaveBase64File("photo.jpg", Convert.ToBase64String(bytes));
+                Assert.Equal(Path.Combine(blobs, "photo.jpg"), saved);
+                Assert.Equal(bytes, File.ReadAllBytes(saved));
+                Assert.Equal(Convert.ToBase64String(bytes), BlobStoreUtil.GetBase64FromFile(saved));
+                LuaTable base64s = BlobStoreUtil.GetBase64FromFiles(new List<object> { saved, saved });
+                Assert.Equal(2, base64s.getLength());
+                Assert.Equal(Convert.ToBase64String(bytes), base64s[1]);
+
+                LuaTable decoded = BlobStoreUtil.DecodeBase64Files(new List<object> { saved });
+                Assert.Equal("photo.jpg_binary", decoded[0]);
+                Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(blobs, "photo.jpg_binary")));
+
+                Assert.True(BlobStoreUtil.RenameFile(saved, Path.Combine(blobs, "renamed.jpg")).Result);
+                Assert.False(File.Exists(saved));
+                Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(blobs, "renamed.jpg")));
+
+                Assert.True(BlobStoreUtil.DeleteBlobFile(Path.Combine(blobs, "renamed.jpg")));
+                Assert.False(File.Exists(Path.Combine(blobs, "renamed.jpg")));
+                Assert.True(BlobStoreUtil.DeleteAllBinaryFiles());
+                Assert.Empty(Directory.GetFiles(blobs));
+            }
+        }
+    }
+}

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using BinaryDataManager.BinaryUtil;
+using Framework;
+using Stubs;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The script layer's side of the polling loop: it hands out the job tables a test offers and
+    /// records what the universal callbacks receive. The loop is one per process, so it is started
+    /// once and every test leaves it waiting for notifyToProcessJobs.
+    /// </summary>
+    public class PollingScript
+    {
+        private class Function : IJSFunction
+        {
+            private readonly Func<object[], object[]> body;
+
+            public Function(Func<object[], object[]> body)
+            {
+                this.body = body;
+            }
+
+            public object[] doExecuteClosure(object[] args, bool runAsync = true) => body(args);
+        }
+
+        private static PollingScript instance;
+        private int prepareCalls;
+        private LuaTable offered = new LuaTable();
+        public readonly BlockingCollection<Tuple<bool, Dictionary<string, string>>> Outcomes = new BlockingCollection<Tuple<bool, Dictionary<string, string>>>();
+
+        public static PollingScript Start()
+        {
+            if (instance == null)
+            {
+                instance = new PollingScript();
+                DownloadUtil.BinaryThreadInit(
+                    new Function(args => { lock (instance) { instance.prepareCalls++; Monitor.PulseAll(instance); } return null; }),
+                    new Function(args => { lock (instance) { LuaTable jobs = instance.offered; instance.offered = new LuaTable(); return new object[] { jobs }; } }),
+                    new Function(args => { instance.Outcomes.Add(Tuple.Create(true, (Dictionary<string, string>)args[0])); return null; }),
+                    new Function(args => { instance.Outcomes.Add(Tuple.Create(false, (Dictionary<string, string>)args[0])); return null; }));
+                instance.WaitForPrepare(1);
+            }
+            return instance;
+        }
+
+        public int PrepareCalls
+        {
+            get { lock (this) return prepareCalls; }
+        }
+
+        public bool WaitForPrepare(int count, int timeoutMs = 30000)
+        {
+            DateTime deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            lock (this)
+            {
+                while (prepareCalls < count)
+                {
+                    TimeSpan left = deadline - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero) return false;
+                    Monitor.Wait(this, left);
+                }
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Offers the jobs, lets the loop take them and waits for one outcome a job.
+        /// </summary>
+        public List<Tuple<bool, Dictionary<string, string>>> Run(params LuaTable[] jobs)
+        {
+            LuaTable table = new LuaTable();
+            foreach (LuaTable job in jobs) table.Add(job);
+            lock (this) offered = table;
+            int prepared = PrepareCalls;
+            PollingUtility.notifyToProcessJobs();
+            List<Tuple<bool, Dictionary<string, string>>> outcomes = new List<Tuple<bool, Dictionary<string, string>>>();
+            foreach (LuaTable job in jobs)
+            {
+                Assert.True(Outcomes.TryTake(out Tuple<bool, Dictionary<string, string>> outcome, 30000), "no outcome came");
+                outcomes.Add(outcome);
+            }
+            Assert.True(WaitForPrepare(prepared + 1), "the loop did not go round again");
+            return outcomes;
+        }
+
+        public static LuaTable Job(string url, string state, string requestType, LuaTable syncObject)
+        {
+            LuaTable syncObjects = new LuaTable();
+            syncObjects.Add(syncObject);
+            LuaTable d = new LuaTable();
+            d.setTable("syncobjects", syncObjects);
+            LuaTable field = new LuaTable();
+            field.setTable("d", d);
+            LuaTable parameters = new LuaTable();
+            parameters.setTable("payload", field);
+            LuaTable headers = new LuaTable();
+            headers.setTable("X-Job", "on demand");
+
+            LuaTable job = new LuaTable();
+            job.setTable("url", url);
+            job.setTable("blobid", "7");
+            job.setTable("blobname", "image");
+            job.setTable("requestState", state);
+            job.setTable("requestType", requestType);
+            job.setTable("networktimeout", "60000");
+            job.setTable("httpheaders", headers);
+            job.setTable("params", parameters);
+            return job;
+        }
+    }
+
+    public class JobPollingTests
+    {
+        private static LuaTable syncObject(string filePath)
+        {
+            LuaTable record = new LuaTable();
+            record.setTable("id", "r1");
+            if (filePath != null) record.setTable("filePath", filePath);
+            return record;
+        }
+
+        /// <summary>
+        /// The form field "payload" of a posted body, parsed.
+        /// </summary>
+        private static JsonNode postedPayload(SyncServer.Request request)
+        {
+            string form = File.ReadAllText(request.BodyFile);
+            string value = form.Split('&').Select(pair => pair.Split('=', 2)).Single(pair => pair[0] == "payload")[1];
+            return JsonNode.Parse(Uri.UnescapeDataString(value));
+        }
+
+        [Fact]
+        public void UploadJobPostsTheFileAsBase64AndReportsTheResponse()
+        {
+            using (LocalFolder local = new LocalFolder())
+            using (SyncServer server = new SyncServer(Path.Combine(local.Path, "server")))
+            {
+                PollingScript script = PollingScript.Start();
+                string file = Path.Combine(local.Path, "upload.bin");
+                File.WriteAllBytes(file, new byte[] { 0, 1, 2, 250 });
+
+                Tuple<bool, Dictionary<string, string>> outcome = script.Run(PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(file)))[0];
+                Assert.True(outcome.Item1);
+                Assert.Equal("7", outcome.Item2["blobid"]);
+                Assert.Equal("74", outcome.Item2["requestState"]);
+                Assert.Equal("200", outcome.Item2["statusCode"]);
+                Assert.Equal("{\"opstatus\":0,\"httpStatusCode\":200}", outcome.Item2["results"]);
+
+                SyncServer.Request posted = server.Received().Single();
+                Assert.Equal("on demand", posted.Headers["X-Job"]);
+                JsonNode record = postedPayload(posted)["d"]["syncobjects"][0];
+                Assert.Equal(Convert.ToBase64String(new byte[] { 0, 1, 2, 250 }), (string)record["image"]);
+                Assert.Null(record["filePath"]);
+
+                Tuple<bool, Dictionary<string, string>> missing = script.Run(PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(null)))[0];
+                Assert.False(missing.Item1);
+                Assert.Contains("filePath", missing.Item2["errorResponse"]);
+                Assert.Single(server.Received());
+            }
+        }
+
+        [Fact]
+        public void DeleteAndDownloadJobsPostTheirParams()
+        {
+            using (LocalFolder local = new LocalFolder())
+            using (SyncServer server = new SyncServer(Path.Combine(local.Path, "server")))
+            {
+                PollingScript script = PollingScript.Start();
+                List<Tuple<bool, Dictionary<string, string>>> outcomes = script.Run(
+                    PollingScript.Job(server.BaseUrl + "delete", "202", "false", syncObject(null)),
+                    PollingScript.Job(server.BaseUrl + "download", "64", "true", syncObject(null)));
+
+                Assert.True(outcomes.All(outcome => outcome.Item1));
+                Assert.Equal(new[] { "202", "64" }, outcomes.Select(outcome => outcome.Item2["requestState"]));
+                Assert.Equal(new[] { "/delete", "/download" }, server.Received().Select(request => request.Path));
+                Assert.Equal("", (string)postedPayload(server.Received()[0])["d"]["syncobjects"][0]["image"]);
+                Assert.Equal("{\"d\":{\"syncobjects\":[{\"id\":\"r1\"}]}}", postedPayload(server.Received()[1]).ToJsonString());
+                Assert.Equal("{\"opstatus\":0,\"httpStatusCode\":200}", outcomes[1].Item2["results"]);
+            }
+        }
+
+        [Fact]
+        public void FailedJobsGiveTheErrorCallbackAndAnEmptyTableWaits()
+        {
+            using (LocalFolder local = new LocalFolder())
+            using (SyncServer server = new SyncServer(Path.Combine(local.Path, "server")))
+            {
+                PollingScript script = PollingScript.Start();
+                // A file where the server keeps bodies makes it answer 500.
+                File.WriteAllText(Path.Combine(server.Folder, "received"), "");
+                List<Tuple<bool, Dictionary<string, string>>> outcomes = script.Run(
+                    PollingScript.Job(server.BaseUrl + "failing", "64", "true", syncObject(null)),
+                    PollingScript.Job("http://127.0.0.1:" + Wait.ClosedPort() + "/nobody", "64", "true", syncObject(null)));
+                Assert.False(outcomes[0].Item1);
+                Assert.Equal("500", outcomes[0].Item2["statusCode"]);
+                Assert.False(string.IsNullOrEmpty(outcomes[0].Item2["errorResponse"]));
+                Assert.False(outcomes[1].Item1);
+                Assert.Equal("0", outcomes[1].Item2["statusCode"]);
+                Assert.False(string.IsNullOrEmpty(outcomes[1].Item2["errorResponse"]));
+
+                int prepared = script.PrepareCalls;
+                PollingUtility.notifyToProcessJobs();
+                Assert.False(script.WaitForPrepare(prepared + 1, 500), "an empty table did not make the loop wait");
+                PollingUtility.notifyToPrepareJobs();
+                Assert.True(script.WaitForPrepare(prepared + 1));
+            }
+        }
+    }
+}
