@@ -12,13 +12,6 @@ namespace Tests
 {
     public class BinaryDataManagerTests
     {
-        private static string create(BinaryStore store, string id, double chunkSize)
-        {
-            ScriptCall call = new ScriptCall();
-            BinaryDataFFI.CreateTask(BinaryStore.Db, BinaryStore.Table, "image", store.Pk(id), store.DownloadConfig(chunkSize), call.Success, call.Error);
-            return (string)call.Next(true)["BlobID"];
-        }
-
         private static LuaTable download(string blobId, bool expectSuccess)
         {
             ScriptCall call = new ScriptCall();
@@ -35,7 +28,7 @@ namespace Tests
                 LordevelNativeFacade.deactivatePersistors(7);
                 LordevelNativeFacade.setConfig(new LoggerConfig { LoggerLevel = LogLevel.TRACE, ActivatedPersistorList = 2 });
                 store.AddRecord("r1", 10);
-                string blobId = create(store, "r1", 4.0);
+                string blobId = store.Create("r1", 4.0);
 
                 Assert.Equal(blobId, store.Sql("SELECT blobref_image FROM photos WHERE id = 'r1'"));
                 Assert.Equal("0", store.BlobRow(blobId, "state"));
@@ -60,7 +53,7 @@ namespace Tests
                 {
                     string id = "r" + chunkSize;
                     byte[] expected = store.AddRecord(id, 64 * 1024 + 17);
-                    string blobId = create(store, id, chunkSize);
+                    string blobId = store.Create(id, chunkSize);
                     int before = store.Server.Received().Count;
                     LuaTable done = download(blobId, true);
 
@@ -85,7 +78,7 @@ namespace Tests
                 {
                     string id = "run" + run;
                     byte[] expected = store.AddRecord(id, 40000 + run);
-                    string blobId = create(store, id, 4096.0);
+                    string blobId = store.Create(id, 4096.0);
                     LuaTable done = download(blobId, true);
                     Assert.True(expected.SequenceEqual(File.ReadAllBytes((string)done["FilePath"])), "run " + run + " differs");
                 }
@@ -100,7 +93,7 @@ namespace Tests
                 Assert.NotNull(download("12345", false)["errorCode"]);
 
                 store.Sql("INSERT INTO photos (id, name) VALUES ('absent', 'no file on the server')");
-                string blobId = create(store, "absent", 1000.0);
+                string blobId = store.Create("absent", 1000.0);
                 download(blobId, false);
                 Assert.Equal("3", store.BlobRow(blobId, "state"));
 
@@ -120,7 +113,7 @@ namespace Tests
                 BinaryDataFFI.getBinaryDataFilePath(BinaryStore.Db, BinaryStore.Table, "image", store.Pk("r1"), before.Success, before.Error);
                 before.Next(false);
 
-                string blobId = create(store, "r1", 1000.0);
+                string blobId = store.Create("r1", 1000.0);
                 ScriptCall started = new ScriptCall();
                 BinaryDataFFI.getBinaryDataFilePath(BinaryStore.Db, BinaryStore.Table, "image", store.Pk("r1"), started.Success, started.Error);
                 started.Next(false);
@@ -141,7 +134,7 @@ namespace Tests
                 options.setTable("shouldDeleteBeforeSyncSession", "true");
 
                 store.AddRecord("r1", 2000);
-                string blobId = create(store, "r1", 0.0);
+                string blobId = store.Create("r1", 0.0);
                 string filePath = (string)download(blobId, true)["FilePath"];
                 ScriptCall delete = new ScriptCall();
                 BinaryDataFFI.DeleteBinaryObject(BinaryStore.Db, BinaryStore.Table, "image", store.Pk("r1"), options, delete.Success, delete.Error);
@@ -167,7 +160,7 @@ namespace Tests
             using (BinaryStore store = new BinaryStore())
             {
                 store.AddRecord("r1", 100);
-                string blobId = create(store, "r1", 0.0);
+                string blobId = store.Create("r1", 0.0);
                 BinaryDataFFI.ClearBinaryDataManagerState();
                 download(blobId, false);
             }

@@ -14,13 +14,6 @@ namespace Tests
         private const int Size = 2 * 1024 * 1024;
         private const double Chunk = 16384.0;
 
-        private static string create(BinaryStore store, string id)
-        {
-            ScriptCall call = new ScriptCall();
-            BinaryDataFFI.CreateTask(BinaryStore.Db, BinaryStore.Table, "image", store.Pk(id), store.DownloadConfig(Chunk), call.Success, call.Error);
-            return (string)call.Next(true)["BlobID"];
-        }
-
         /// <summary>
         /// Waits until the server has seen a few more requests, so the download is under way.
         /// </summary>
@@ -47,7 +40,7 @@ namespace Tests
             using (BinaryStore store = new BinaryStore())
             {
                 byte[] expected = store.AddRecord("big", Size);
-                string blobId = create(store, "big");
+                string blobId = store.Create("big", Chunk);
                 ScriptCall finished = new ScriptCall();
                 BinaryDataFFI.StartDownload(blobId, finished.Success, finished.Error);
                 string filePath = Path.Combine(store.Local.Path, "binaries", blobId);
@@ -88,7 +81,7 @@ namespace Tests
             using (BinaryStore store = new BinaryStore())
             {
                 store.AddRecord("big", Size);
-                string blobId = create(store, "big");
+                string blobId = store.Create("big", Chunk);
                 ScriptCall download = new ScriptCall();
                 BinaryDataFFI.StartDownload(blobId, download.Success, download.Error);
                 whileRunning(store.Server);

@@ -198,7 +198,7 @@ namespace Tests
                 File.WriteAllText(Path.Combine(server.Folder, "received"), "");
                 List<Tuple<bool, Dictionary<string, string>>> outcomes = script.Run(
                     PollingScript.Job(server.BaseUrl + "failing", "64", "true", syncObject(null)),
-                    PollingScript.Job("http://127.0.0.1:" + Wait.ClosedPort() + "/nobody", "64", "true", syncObject(null)));
+                    PollingScript.Job("http://127.0.0.1:" + SyncServer.FreePort() + "/nobody", "64", "true", syncObject(null)));
                 Assert.False(outcomes[0].Item1);
                 Assert.Equal("500", outcomes[0].Item2["statusCode"]);
                 Assert.False(string.IsNullOrEmpty(outcomes[0].Item2["errorResponse"]));

@@ -123,7 +123,7 @@ namespace Tests
                 Assert.EndsWith("batch one a", lines[0]);
                 Assert.EndsWith("batch one b", lines[1]);
 
-                LordevelNativeFacade.setPersisterConfig(new NetworkPersistorConfig { Url = "http://127.0.0.1:" + Wait.ClosedPort() + "/logs" });
+                LordevelNativeFacade.setPersisterConfig(new NetworkPersistorConfig { Url = "http://127.0.0.1:" + SyncServer.FreePort() + "/logs" });
                 logger.logInfo("lost batch");
                 LordevelNativeFacade.flush();
                 console.WaitFor("Response failure");

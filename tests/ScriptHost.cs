@@ -117,6 +117,16 @@ namespace Tests
             return config;
         }
 
+        /// <summary>
+        /// CreateTask for the record through BinaryDataFFI; returns the blob id.
+        /// </summary>
+        public string Create(string id, double chunkSize)
+        {
+            ScriptCall call = new ScriptCall();
+            BinaryDataManager.FFI.BinaryDataFFI.CreateTask(Db, Table, "image", Pk(id), DownloadConfig(chunkSize), call.Success, call.Error);
+            return (string)call.Next(true)["BlobID"];
+        }
+
         public string BlobRow(string blobId, string column) => Sql("SELECT " + column + " FROM konysyncBLOBSTOREMANAGER WHERE id = @p0", blobId)?.ToString();
 
         public void Dispose()

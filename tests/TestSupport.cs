@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -21,18 +19,6 @@ namespace Tests
                 Assert.True(DateTime.UtcNow < deadline, "timed out waiting for " + what);
                 Thread.Sleep(20);
             }
-        }
-
-        /// <summary>
-        /// A loopback port where nothing listens.
-        /// </summary>
-        public static int ClosedPort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 

@@ -63,22 +63,15 @@ namespace BinaryDataManager.Util
         {
             String columns = String.Join(", ", values.Keys.Select(quote));
             String parameters = String.Join(", ", values.Keys.Select((column, i) => "@v" + i));
-            mutex.WaitOne();
             try
             {
-                using (SQLiteStatement statement = prepare(connection, "INSERT INTO " + quote(tableName) + " (" + columns + ") VALUES (" + parameters + ")", values, null))
-                {
-                    statement.Step();
-                }
+                execute(connection, "INSERT INTO " + quote(tableName) + " (" + columns + ") VALUES (" + parameters + ")", values, null);
+                // The last rowid belongs to the connection, so it needs no mutex.
                 return connection.LastInsertRowId();
             }
-            catch (System.Exception)
+            catch (BinaryDataException)
             {
                 return -1;
-            }
-            finally
-            {
-                mutex.ReleaseMutex();
             }
         }
 
