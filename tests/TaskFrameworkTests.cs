@@ -126,6 +126,75 @@ namespace Tests
             Assert.True(parent.OutputContext.ContainsKey("b"));
         }
 
+        private static void runToEnd(LordevelSyncTask parent)
+        {
+            TaskEventRecorder recorder = new TaskEventRecorder();
+            parent.subscribeForTaskUpdates(recorder);
+            parent.start();
+            recorder.waitFor(e => e.getCurrentTaskState() == TaskState.Ended);
+            parent.unsubscribeForTaskUpdates(recorder);
+        }
+
+        [Fact]
+        public void RemovingASubtaskKeepsTheDependenciesOfTheOthers()
+        {
+            foreach (bool asList in new[] { false, true })
+            {
+                bool yDone = false;
+                bool yDoneWhenZStarted = false;
+                Dictionary<string, object> zInput = null;
+                LordevelSyncTask w = leaf("w");
+                LordevelSyncTask x = leaf("x");
+                LordevelSyncTask y = leaf("y", task => yDone = true);
+                LordevelSyncTask z = leaf("z", task =>
+                {
+                    yDoneWhenZStarted = yDone;
+                    zInput = new Dictionary<string, object>(task.InputContext);
+                });
+                LordevelSyncTask parent = new LordevelSyncTask("parent");
+                parent.addSubTasks(new List<LordevelSyncTask> { w, x });
+                parent.addDependencyBetween(y, z);
+                if (asList)
+                {
+                    parent.removeSubTasks(new List<LordevelSyncTask> { w, x });
+                }
+                else
+                {
+                    parent.removeSubTask(x);
+                }
+                runToEnd(parent);
+
+                Assert.True(yDoneWhenZStarted);
+                Assert.Equal(y.getName(), zInput["y"]);
+            }
+        }
+
+        [Fact]
+        public void DependenciesOnASubtaskAddedAfterARunCanBeAddedAndRemoved()
+        {
+            bool bDone = false;
+            bool bDoneWhenCStarted = false;
+            LordevelSyncTask a = leaf("a");
+            LordevelSyncTask b = leaf("b", task => bDone = true);
+            LordevelSyncTask c = leaf("c", task => bDoneWhenCStarted = bDone);
+            LordevelSyncTask parent = new LordevelSyncTask("parent");
+            parent.addDependencyBetween(a, b);
+            runToEnd(parent);
+
+            bDone = false;
+            parent.addDependencyBetween(b, c);
+            runToEnd(parent);
+            Assert.True(bDoneWhenCStarted);
+            Assert.False(parent.OutputContext.ContainsKey("b"));
+
+            parent.removeDependencyBetween(b, c);
+            parent.removeDependencyBetween(c, a);
+            runToEnd(parent);
+            // b is a leaf again, so its output reaches the parent.
+            Assert.True(parent.OutputContext.ContainsKey("b"));
+            Assert.True(parent.OutputContext.ContainsKey("c"));
+        }
+
         [Fact]
         public void InvalidInputErrorsTheSubtaskAndNestsInTheParent()
         {

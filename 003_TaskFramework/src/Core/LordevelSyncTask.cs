@@ -217,9 +217,8 @@ namespace TaskFramework.Core
         {
             if (canStartTask())
             {
-                // Dependencies are cleared before removal because they are keyed by the current
-                // index. Removing shifts the indices of later subtasks, while their matrix rows
-                // and columns stay in place.
+                // The task's row and column are taken out of the matrix while its index is still
+                // known; later rows and columns move up with the later subtasks.
                 deleteRelatedTaskDependencies(task);
                 subTasks.Remove(task);
                 task.parentTask = null;
@@ -340,6 +339,9 @@ namespace TaskFramework.Core
                 {
                     dependencyMatrix = new DependencyMatrix(TaskConstants.MAX_NUMBER_OF_SUBTASKS);
                 }
+                // start() shrank the matrix to the subtask count; it grows back so that subtasks
+                // added since fit.
+                dependencyMatrix = TaskUtils.optimizeDependencyMatrixSize(dependencyMatrix, TaskConstants.MAX_NUMBER_OF_SUBTASKS);
 
                 dependencyMatrix.addDependency(task1Index, task2Index);
                 // The edge is added first and then rolled back if it closes a cycle, so the matrix
@@ -385,6 +387,7 @@ namespace TaskFramework.Core
                     throw new InvalidDependencyException(getName(), getID());
                 }
 
+                dependencyMatrix = TaskUtils.optimizeDependencyMatrixSize(dependencyMatrix, TaskConstants.MAX_NUMBER_OF_SUBTASKS);
                 dependencyMatrix.removeDependency(task1Index, task2Index);
             }
             else

@@ -34,7 +34,9 @@ namespace TaskFramework.Utils.JAMA
         }
 
         /// <summary>
-        /// Clears row and column i; an index outside the matrix changes nothing.
+        /// Takes row and column i out: later rows and columns move up by one, as later subtasks do
+        /// in the subtask list, so each remaining dependency stays between the same two subtasks.
+        /// An index outside the matrix changes nothing.
         /// </summary>
         public void removeAllDependenciesForTask(int i)
         {
@@ -42,11 +44,18 @@ namespace TaskFramework.Utils.JAMA
             {
                 return;
             }
-            for (int k = 0; k < getSize(); k++)
+            bool[,] remaining = new bool[getSize(), getSize()];
+            for (int row = 0; row < getSize(); row++)
             {
-                dependencies[i, k] = false;
-                dependencies[k, i] = false;
+                for (int column = 0; column < getSize(); column++)
+                {
+                    if (row != i && column != i)
+                    {
+                        remaining[row < i ? row : row - 1, column < i ? column : column - 1] = dependencies[row, column];
+                    }
+                }
             }
+            dependencies = remaining;
         }
 
         public void clearAllDependencies()
