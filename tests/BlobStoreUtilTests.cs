@@ -19,6 +19,7 @@ namespace Tests
                 Assert.True(Directory.Exists(blobs));
 
                 byte[] bytes = { 9, 8, 7, 6, 5 };
+                BlobStoreUtil.SaveBase64File("photo.jpg", Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }));
                 string saved = BlobStoreUtil.SaveBase64File("photo.jpg", Convert.ToBase64String(bytes));
                 Assert.Equal(Path.Combine(blobs, "photo.jpg"), saved);
                 Assert.Equal(bytes, File.ReadAllBytes(saved));
@@ -27,9 +28,12 @@ namespace Tests
                 Assert.Equal(2, base64s.getLength());
                 Assert.Equal(Convert.ToBase64String(bytes), base64s[1]);
 
-                LuaTable decoded = BlobStoreUtil.DecodeBase64Files(new List<object> { saved });
-                Assert.Equal("photo.jpg_binary", decoded[0]);
-                Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(blobs, "photo.jpg_binary")));
+                File.WriteAllText(Path.Combine(blobs, "hello.b64"), "aGVsbG8=");
+                File.WriteAllText(Path.Combine(blobs, "photo.b64"), Convert.ToBase64String(bytes));
+                LuaTable decoded = BlobStoreUtil.DecodeBase64Files(new List<object> { Path.Combine(blobs, "hello.b64"), Path.Combine(blobs, "photo.b64") });
+                Assert.Equal("hello.b64_binary", decoded[0]);
+                Assert.Equal("hello", File.ReadAllText(Path.Combine(blobs, "hello.b64_binary")));
+                Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(blobs, "photo.b64_binary")));
 
                 Assert.True(BlobStoreUtil.RenameFile(saved, Path.Combine(blobs, "renamed.jpg")).Result);
                 Assert.False(File.Exists(saved));

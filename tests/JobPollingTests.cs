@@ -138,7 +138,7 @@ namespace Tests
         }
 
         [Fact]
-        public void UploadJobPostsTheFileAsBase64AndReportsTheResponse()
+        public void UploadJobPostsTheFileAsBase64AndJobsWithoutAFileFailAlone()
         {
             using (LocalFolder local = new LocalFolder())
             using (SyncServer server = new SyncServer(Path.Combine(local.Path, "server")))
@@ -147,7 +147,18 @@ namespace Tests
                 string file = Path.Combine(local.Path, "upload.bin");
                 File.WriteAllBytes(file, new byte[] { 0, 1, 2, 250 });
 
-                Tuple<bool, Dictionary<string, string>> outcome = script.Run(PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(file)))[0];
+                List<Tuple<bool, Dictionary<string, string>>> outcomes = script.Run(
+                    PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(Path.Combine(local.Path, "absent.bin"))),
+                    PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(null)),
+                    PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(file)));
+                Assert.False(outcomes[0].Item1);
+                Assert.Equal("0", outcomes[0].Item2["statusCode"]);
+                Assert.Contains("No content found in the file", outcomes[0].Item2["errorResponse"]);
+                Assert.False(outcomes[1].Item1);
+                Assert.Equal("0", outcomes[1].Item2["statusCode"]);
+                Assert.Contains("filePath param Not send", outcomes[1].Item2["errorResponse"]);
+
+                Tuple<bool, Dictionary<string, string>> outcome = outcomes[2];
                 Assert.True(outcome.Item1);
                 Assert.Equal("7", outcome.Item2["blobid"]);
                 Assert.Equal("74", outcome.Item2["requestState"]);
@@ -159,11 +170,6 @@ namespace Tests
                 JsonNode record = postedPayload(posted)["d"]["syncobjects"][0];
                 Assert.Equal(Convert.ToBase64String(new byte[] { 0, 1, 2, 250 }), (string)record["image"]);
                 Assert.Null(record["filePath"]);
-
-                Tuple<bool, Dictionary<string, string>> missing = script.Run(PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(null)))[0];
-                Assert.False(missing.Item1);
-                Assert.Contains("filePath", missing.Item2["errorResponse"]);
-                Assert.Single(server.Received());
             }
         }
 
@@ -181,7 +187,8 @@ namespace Tests
                 Assert.True(outcomes.All(outcome => outcome.Item1));
                 Assert.Equal(new[] { "202", "64" }, outcomes.Select(outcome => outcome.Item2["requestState"]));
                 Assert.Equal(new[] { "/delete", "/download" }, server.Received().Select(request => request.Path));
-                Assert.Equal("", (string)postedPayload(server.Received()[0])["d"]["syncobjects"][0]["image"]);
+                JsonNode deleted = Assert.Single(postedPayload(server.Received()[0])["d"]["syncobjects"].AsArray());
+                Assert.Equal("", (string)deleted["image"]);
                 Assert.Equal("{\"d\":{\"syncobjects\":[{\"id\":\"r1\"}]}}", postedPayload(server.Received()[1]).ToJsonString());
                 Assert.Equal("{\"opstatus\":0,\"httpStatusCode\":200}", outcomes[1].Item2["results"]);
             }

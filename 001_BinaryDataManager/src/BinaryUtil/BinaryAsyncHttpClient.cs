@@ -125,8 +125,13 @@ namespace BinaryDataManager.BinaryUtil
                 }
 
             }
-            // If ExtractData returns null after reporting an error, the null reaches SetFormData.
-            SetFormData(ExtractData(job.getPayload(), job));
+            // ExtractData gives null once it has reported an error; such a job ends here.
+            Dictionary<string, string> formData = ExtractData(job.getPayload(), job);
+            if (formData == null)
+            {
+                return;
+            }
+            SetFormData(formData);
 
             SendRequest(job);
 
@@ -260,9 +265,7 @@ namespace BinaryDataManager.BinaryUtil
                                     // An empty string clears the image column on the server.
                                     syncObjectsFirstElementTable.setTable(job.getImageColumnName(), "");
 
-                                    // Unlike upload, this inserts at index 0 rather than replacing
-                                    // it.
-                                    syncObjectsArray.addAt(0, syncObjectsFirstElementTable);
+                                    syncObjectsArray.setTable(0, syncObjectsFirstElementTable);
                                     dLuaTable.setTable(OnDemandUtilityConstants.SYNC_OBJECTS, syncObjectsArray);
                                     httpParams.setTable(OnDemandUtilityConstants.SERVER_RESPONSE_D, dLuaTable);
 

@@ -124,17 +124,18 @@ namespace BinaryDataManager.BinaryUtil
         public static string GetBase64FromFile(string filePath)
         {
 
-            System.IO.FileAttributes attribute = System.IO.File.GetAttributes(filePath);
-
-            // Both checks only log; reading still goes ahead and throws on a directory or missing
-            // path.
-            if (attribute.HasFlag(System.IO.FileAttributes.Directory))
-            {
-                BinaryLogger.getSharedInstance.logError("File path has directory");
-            }
+            // A missing file gives the empty string, which callers report as no content.
             if (!System.IO.File.Exists(filePath))
             {
                 BinaryLogger.getSharedInstance.logError("File Not found");
+                return "";
+            }
+
+            System.IO.FileAttributes attribute = System.IO.File.GetAttributes(filePath);
+
+            if (attribute.HasFlag(System.IO.FileAttributes.Directory))
+            {
+                BinaryLogger.getSharedInstance.logError("File path has directory");
             }
 
             byte[] bytes = System.IO.File.ReadAllBytes(filePath);
@@ -206,9 +207,8 @@ namespace BinaryDataManager.BinaryUtil
                 // later fails.
                 filepath = System.IO.Path.Combine(storagefolder.Path, fileName);
 
-                // OpenIfExists writes over an existing file from the start without truncating, so
-                // a shorter payload leaves old trailing bytes.
-                StorageFile file = storagefolder.CreateFileAsync(fileName, Windows.Storage.CreationCollisionOption.OpenIfExists).AsTask().Result;
+                // ReplaceExisting truncates an existing file, so it holds only the new payload.
+                StorageFile file = storagefolder.CreateFileAsync(fileName, Windows.Storage.CreationCollisionOption.ReplaceExisting).AsTask().Result;
 
                 if (file == null)
                 {
@@ -253,12 +253,13 @@ namespace BinaryDataManager.BinaryUtil
                 // The decoded copy sits next to the source with "_binary" appended, e.g. "a.b64"
                 // becomes "a.b64_binary".
                 sourceFilePath = base64FilePath + "_binary";
-                string base64 = GetBase64FromFile(base64FilePath);
+                // The source file's text is the base64 to decode.
+                string base64 = System.IO.File.ReadAllText(base64FilePath);
                 // Converted to a name relative to storagefolder for CreateFileAsync; the method
                 // returns this relative form, not a full path.
                 sourceFilePath = sourceFilePath.Substring(storagefolder.Path.Length).TrimStart('\\', '/');
 
-                // ReplaceExisting truncates an earlier decoded copy, unlike SaveBase64File.
+                // ReplaceExisting truncates an earlier decoded copy.
                 StorageFile dstFile = storagefolder.CreateFileAsync(sourceFilePath, Windows.Storage.CreationCollisionOption
                     .ReplaceExisting)
                     .AsTask().Result;
