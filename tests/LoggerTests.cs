@@ -40,6 +40,50 @@ namespace Tests
 
         private static string body(SyncServer.Request request) => File.ReadAllText(request.BodyFile);
 
+        private static readonly string filler = new string('x', 200);
+
+        /// <summary>
+        /// Waits until exactly two log files stand and the newest lines in them end with the text
+        /// (the newer file may be empty just after a rotation); gives their contents, older first.
+        /// </summary>
+        private static string[] waitForTwoFilesEndingWith(string localFolder, string text)
+        {
+            string[] contents = null;
+            Wait.Until(() =>
+            {
+                try
+                {
+                    contents = logFiles(localFolder).OrderBy(Path.GetFileNameWithoutExtension, StringComparer.Ordinal).Select(readShared).ToArray();
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+                return contents.Length == 2 && contents.LastOrDefault(content => content.Length > 0)?.TrimEnd().EndsWith(text) == true;
+            }, "two log files, the newest lines ending with '" + text + "'");
+            return contents;
+        }
+
+        /// <summary>
+        /// Under a file persistor of at most 1024 bytes and 2 files: 30 statements of about 200 bytes
+        /// in one flush, then one more in a second flush.
+        /// </summary>
+        private static void logBatchesThroughRotation(string localFolder, Action<string> logInfo, Action flush)
+        {
+            for (int i = 0; i < 30; i++)
+            {
+                logInfo("batch " + i + " " + filler);
+            }
+            flush();
+            string[] contents = waitForTwoFilesEndingWith(localFolder, "batch 29 " + filler);
+            int lineLength = contents.SelectMany(content => content.Split('\n')).Max(line => line.Length) + 1;
+            Assert.All(contents, content => Assert.True(content.Length < 1024 + lineLength, "a log file is past its limit"));
+
+            logInfo("after the batch");
+            flush();
+            waitForTwoFilesEndingWith(localFolder, "after the batch");
+        }
+
         private static LoggerConfig config(LogLevel level, int persistors)
         {
             LordevelNativeFacade.deactivatePersistors(7);
@@ -51,7 +95,12 @@ namespace Tests
         {
             using (ConsoleCapture console = new ConsoleCapture())
             {
-                LordevelNativeFacade logger = new LordevelNativeFacade("app", config(LogLevel.WARN, 2));
+                LoggerConfig warnConfig = config(LogLevel.WARN, 2);
+                warnConfig.BytesLimit = 50;
+                LordevelNativeFacade logger = new LordevelNativeFacade("app", warnConfig);
+                console.WaitFor("[Error Code:107][INVALID BYTES LIMIT][Value 50 Not Supported]");
+                LordevelNativeFacade.activatePersistors(8);
+                console.WaitFor("Activation code passed is not a valid one");
                 logger.logWarning("");
                 logger.logWarning("native warning");
                 logger.logInfo("native info");
@@ -67,36 +116,69 @@ namespace Tests
         [Fact]
         public void FilePersistorWritesConfiguredLinesAndRotates()
         {
-            // The shared file persistor is made before the local folder changes, so the file that
-            // appears in the new folder is the one the new limits opened.
+            // The shared file persistor is made before the local folder changes, so a change in the
+            // new folder is the work of the new limits.
             LordevelNativeFacade.deactivatePersistors(7);
             using (LocalFolder local = new LocalFolder())
             {
+                string oldest = Path.Combine(local.Path, "IxsaRix", "LordevelLogs01-01-26 00.00.00.0000000.log");
+                string earlier = Path.Combine(local.Path, "IxsaRix", "LordevelLogs01-01-26 00.00.00.0000001.log");
+                Directory.CreateDirectory(Path.GetDirectoryName(oldest));
+                File.WriteAllText(oldest, "oldest line\n");
+                File.WriteAllText(earlier, "earlier line\n");
                 LoggerConfig fileConfig = config(LogLevel.INFO, 1);
                 fileConfig.TimeFormat = "'stamp:'yyyy";
+                fileConfig.BytesLimit = 100000;
+                fileConfig.StatementsLimit = 100;
                 fileConfig.addPersistor(new FilePersistorConfig { MaxFileSize = 1024, MaxNumberOfLogFiles = 2 });
                 LordevelNativeFacade logger = new LordevelNativeFacade("file", fileConfig);
-                Wait.Until(() => logFiles(local.Path).Length > 0, "the rotator to open a file in the local folder");
+                // The configured rotator keeps room for one new file and goes on writing the other.
+                Wait.Until(() => !File.Exists(oldest), "the configured rotator to trim the oldest file");
 
                 logger.logInfo("first line");
                 logger.logWarning("second line");
                 LordevelNativeFacade.flush();
                 Wait.Until(() => allLogLines(local.Path).Contains("second line"), "the flushed lines in the log file");
-                Assert.Matches(@"(?m)^\[file\]\[app 1\.0\]\[stamp:\d{4} UTC\]\[INFO\].*first line$", allLogLines(local.Path));
+                Assert.Matches(@"(?m)^\[file\]\[app 1\.0\]\[stamp:\d{4} UTC\]\[INFO\].*first line$", readShared(earlier));
 
-                // Rounds of about one file each: the rotator names files by the millisecond, so
-                // rotations are kept apart.
-                for (int round = 0; round < 4; round++)
-                {
-                    for (int i = 0; i < 4; i++)
-                    {
-                        logger.logInfo("filler " + round + "-" + i + " " + new string('x', 80));
-                    }
-                    LordevelNativeFacade.flush();
-                    Wait.Until(() => allLogLines(local.Path).Contains("filler " + round + "-3 "), "round " + round + " in the log files");
-                }
-                Wait.Until(() => logFiles(local.Path).Length <= 2, "rotation to leave at most 2 files");
+                // One statement past the limit rotates once; the file written until then stays.
+                logger.logInfo(new string('y', 1100));
+                LordevelNativeFacade.flush();
+                waitForTwoFilesEndingWith(local.Path, new string('y', 1100));
+                Assert.Contains("second line", readShared(earlier));
+
+                logBatchesThroughRotation(local.Path, message => logger.logInfo(message), LordevelNativeFacade.flush);
                 Assert.DoesNotContain("first line", allLogLines(local.Path));
+            }
+        }
+
+        [Fact]
+        public void ScriptFacadeFileLoggingRotatesBesideConsoleAndNetwork()
+        {
+            LordevelNativeFacade.deactivatePersistors(7);
+            using (LocalFolder local = new LocalFolder())
+            using (SyncServer server = new SyncServer(Path.Combine(local.Path, "server")))
+            using (ConsoleCapture console = new ConsoleCapture())
+            {
+                LordevelJSFacade.setConfig(new Dictionary<object, object>
+                {
+                    { "logFilterConfig", new Dictionary<object, object> { { "logLevel", 4 } } },
+                    { "accumulatorConfig", new Dictionary<object, object> { { "bytesLimit", 100000 }, { "statementsLimit", 100 } } },
+                    { "activatedPersistorList", 7 },
+                    { "persistors", new List<object>
+                        {
+                            new Dictionary<object, object> { { "type", 1 }, { "properties", new Dictionary<object, object> { { "maxFileSize", 1024 }, { "maxNumberOfLogFiles", 2 } } } },
+                            new Dictionary<object, object> { { "type", 4 }, { "properties", new Dictionary<object, object> { { "URL", server.BaseUrl + "logs" } } } }
+                        }
+                    }
+                });
+                Wait.Until(() => logFiles(local.Path).Length > 0, "the rotator to open a file in the local folder");
+                LordevelJSFacade logger = new LordevelJSFacade("js");
+
+                logBatchesThroughRotation(local.Path, message => logger.logInfo(new Dictionary<object, object> { { "message", message } }), LordevelJSFacade.flush);
+                console.WaitFor("after the batch");
+                Assert.True(server.WaitForRequests(2));
+                Assert.Contains("batch 29 ", body(server.Received()[0]));
             }
         }
 

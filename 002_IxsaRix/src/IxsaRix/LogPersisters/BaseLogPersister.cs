@@ -26,7 +26,8 @@ namespace IxsaRix.LogPersisters
         internal BaseLogPersister()
         {
             queue = new PersisterQueue();
-            continuousRunningTask = new Task(new Action(run));
+            // A long-running task gets a thread of its own, so the loop does not hold a pool thread.
+            continuousRunningTask = new Task(new Action(run), TaskCreationOptions.LongRunning);
             continuousRunningTask.Start();
         }
 

@@ -86,16 +86,20 @@ namespace IxsaRix.LogUtils
             }
             else
             {
+                // The file written on is the current file, and enters the history only when it is
+                // rotated.
                 lastLogfile = logfilesGeneratedTillNow.Last();
+                logfilesGeneratedTillNow.RemoveLast();
             }
             lastLogFileWriter = getFileWriter();
         }
 
         private StorageFile getNewLogFile()
         {
-            // Millisecond precision keeps names unique; a clash would replace the existing file.
-            var fileName = this.logFileNamePrefix + DateTime.Now.ToString("dd-MM-yy HH.mm.ss.fff") + ".log";
-           return localFolder.CreateFileAsync(fileName, Windows.Storage.CreationCollisionOption.ReplaceExisting).AsTask().Result;
+            // The time to the tick keeps names in creation order, also for files made within one
+            // millisecond; a file of the same name keeps it, and the new one gets a number after it.
+            var fileName = this.logFileNamePrefix + DateTime.Now.ToString("dd-MM-yy HH.mm.ss.fffffff") + ".log";
+           return localFolder.CreateFileAsync(fileName, Windows.Storage.CreationCollisionOption.GenerateUniqueName).AsTask().Result;
         }
 
 

@@ -41,8 +41,8 @@ namespace IxsaRix.LogUtils
         }
 
         /// <summary>
-        /// Byte limits under 100 are cleared to null and reported using the statements-count error
-        /// code.
+        /// Byte limits under 100 are cleared to null and reported with the bytes-limit error code
+        /// and the refused value.
         /// </summary>
         private static void checkBytesLimit(LoggerConfig accumulatorConfig)
         {
@@ -50,8 +50,9 @@ namespace IxsaRix.LogUtils
             {
                 if (accumulatorConfig.BytesLimit != null && accumulatorConfig.BytesLimit < 100)
                 {
+                    int? refusedBytesLimit = accumulatorConfig.BytesLimit;
                     accumulatorConfig.BytesLimit = null;
-                    LoggerUtils.throwLoggerException(LoggerExceptionCodes.INVALID_STATEMENTSCOUNT_VALUE, "Value " + accumulatorConfig.StatementsLimit + " Not Supported");
+                    LoggerUtils.throwLoggerException(LoggerExceptionCodes.INVALID_BYTESLIMIT_VALUE, "Value " + refusedBytesLimit + " Not Supported");
                 }
             }
             catch (LoggerException e)

@@ -27,7 +27,7 @@ namespace Logger.LogUtils
 
         public static bool isValidActivationDeactivationCode(int code)
         {
-            if (code >> LoggerConstants.PERSISTOR_AVAILABLE.Capacity == 0)
+            if (code >> LoggerConstants.PERSISTOR_AVAILABLE.Count == 0)
             {
                 return true;
             }
