@@ -86,7 +86,9 @@ namespace Tests
 
         private static LoggerConfig config(LogLevel level, int persistors)
         {
+            // Statements other parts left in the accumulator are flushed to no persistor.
             LordevelNativeFacade.deactivatePersistors(7);
+            LordevelNativeFacade.flush();
             return new LoggerConfig { AppID = "app", AppVersion = "1.0", LoggerLevel = level, ActivatedPersistorList = persistors };
         }
 
@@ -156,6 +158,7 @@ namespace Tests
         public void ScriptFacadeFileLoggingRotatesBesideConsoleAndNetwork()
         {
             LordevelNativeFacade.deactivatePersistors(7);
+            LordevelNativeFacade.flush();
             using (LocalFolder local = new LocalFolder())
             using (SyncServer server = new SyncServer(Path.Combine(local.Path, "server")))
             using (ConsoleCapture console = new ConsoleCapture())
