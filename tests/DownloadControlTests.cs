@@ -11,7 +11,7 @@ namespace Tests
 {
     public class DownloadControlTests
     {
-        private const int Size = 2 * 1024 * 1024;
+        private const int Size = 3 * 1024 * 1024;
         private const double Chunk = 16384.0;
 
         /// <summary>
@@ -45,27 +45,41 @@ namespace Tests
                 BinaryDataFFI.StartDownload(blobId, finished.Success, finished.Error);
                 string filePath = Path.Combine(store.Local.Path, "binaries", blobId);
 
-                for (int round = 0; round < 2; round++)
+                // The first pause is checked at rest; later ones are resumed as soon as their
+                // callback comes.
+                whileRunning(store.Server);
+                ScriptCall firstPause = new ScriptCall();
+                BinaryDataFFI.PauseDownload(blobId, firstPause.Success, firstPause.Error);
+                Assert.Equal(blobId, firstPause.Next(true)["BlobID"]);
+                int settled = settledRequests(store.Server);
+                Assert.Equal("2", store.BlobRow(blobId, "state"));
+                byte[] partial = File.ReadAllBytes(filePath);
+                Assert.InRange(partial.Length, 1, Size - 1);
+                Assert.True(expected.Take(partial.Length).SequenceEqual(partial), "the partial file is not the server's first bytes");
+                finished = new ScriptCall();
+                BinaryDataFFI.ResumeDownload(blobId, finished.Success, finished.Error);
+                Assert.True(store.Server.WaitForRequests(settled + 1));
+                Assert.StartsWith("bytes=" + partial.Length + "-", store.Server.Received()[settled].Headers["Range"]);
+
+                for (int round = 0; round < 10; round++)
                 {
                     whileRunning(store.Server);
                     ScriptCall pause = new ScriptCall();
                     BinaryDataFFI.PauseDownload(blobId, pause.Success, pause.Error);
-                    Assert.Equal(blobId, pause.Next(true)["BlobID"]);
-                    int requests = settledRequests(store.Server);
+                    LuaTable paused = pause.Next(true);
+                    int requests = store.Server.Received().Count;
+                    long onDisk = new FileInfo(filePath).Length;
+                    finished = new ScriptCall();
+                    BinaryDataFFI.ResumeDownload(blobId, finished.Success, finished.Error);
 
-                    Assert.Equal("2", store.BlobRow(blobId, "state"));
-                    byte[] partial = File.ReadAllBytes(filePath);
-                    Assert.InRange(partial.Length, 1, Size - 1);
-                    Assert.True(expected.Take(partial.Length).SequenceEqual(partial), "the partial file is not the server's first bytes");
-
-                    ScriptCall resume = new ScriptCall();
-                    BinaryDataFFI.ResumeDownload(blobId, resume.Success, resume.Error);
-                    finished = resume;
+                    Assert.Equal(blobId, paused["BlobID"]);
+                    Assert.Single(paused.hashKeys);
                     Assert.True(store.Server.WaitForRequests(requests + 1));
-                    Assert.StartsWith("bytes=" + partial.Length + "-", store.Server.Received()[requests].Headers["Range"]);
+                    Assert.StartsWith("bytes=" + onDisk + "-", store.Server.Received()[requests].Headers["Range"]);
                 }
 
                 LuaTable done = finished.Next(true);
+                Assert.Equal(2, done.hashKeys.Count);
                 Assert.Equal(blobId, done["BlobID"]);
                 Assert.True(expected.SequenceEqual(File.ReadAllBytes((string)done["FilePath"])), "the resumed file differs");
 
@@ -101,6 +115,41 @@ namespace Tests
                 ScriptCall never = new ScriptCall();
                 BinaryDataFFI.CancelDownload("424242", never.Success, never.Error);
                 never.Next(false);
+            }
+        }
+
+        [Fact]
+        public void CancelRightAfterStartIsNotLostAndFreesTheSlot()
+        {
+            using (BinaryStore store = new BinaryStore())
+            {
+                string[] records = { "first", "second", "third" };
+                ScriptCall[] downloads = records.Select(record => new ScriptCall()).ToArray();
+                for (int i = 0; i < records.Length; i++)
+                {
+                    string record = records[i];
+                    store.AddRecord(record, Size);
+                    string blobId = store.Create(record, Chunk);
+                    BinaryDataFFI.StartDownload(blobId, downloads[i].Success, downloads[i].Error);
+                    ScriptCall cancel = new ScriptCall();
+                    BinaryDataFFI.CancelDownload(blobId, cancel.Success, cancel.Error);
+
+                    LuaTable cancelled = cancel.Next(true);
+                    Assert.Equal(0, cancelled.getLength());
+                    Assert.Empty(cancelled.hashKeys);
+                    Assert.NotEqual(blobId, store.Sql("SELECT blobref_image FROM photos WHERE id = @p0", record));
+                    Assert.Null(store.BlobRow(blobId, "id"));
+                }
+                int cancelledRequests = store.Server.Received().Count;
+
+                byte[] expected = store.AddRecord("fourth", 256 * 1024);
+                string fourth = store.Create("fourth", Chunk);
+                ScriptCall finished = new ScriptCall();
+                BinaryDataFFI.StartDownload(fourth, finished.Success, finished.Error);
+                LuaTable done = finished.Next(true);
+                Assert.True(expected.SequenceEqual(File.ReadAllBytes((string)done["FilePath"])), "the download after the cancels differs");
+                Assert.All(store.Server.Received().Skip(cancelledRequests), request => Assert.Contains("id=fourth", request.Path));
+                Assert.All(downloads, download => Assert.True(download.Idle(0), "a cancelled download called back"));
             }
         }
     }

@@ -174,7 +174,7 @@ namespace BinaryDataManager.BinaryTask
                 else
                 {
                     BinaryLogger.getSharedInstance.logDebug("[DataPersistentTask - taskEventReceived] state received from network task " + taskEvent.getCurrentTaskState());
-                    switch (eventSourceTask.getState)
+                    switch (taskEvent.getCurrentTaskState())
                     {
                         case TaskState.ENDED:
                             queue.Add(getEmptyChunk());

@@ -36,13 +36,30 @@ namespace BinaryDataManager.BinaryTask
 
         private bool isAsteriskReceived = false;
 
+        /// <summary>
+        /// A pause or stop asked for and not yet taken by the download loop.
+        /// </summary>
+        private TaskState? requestedState;
+        private Object requestLock = new Object();
+
         public NetworkTask(string name) : base(name)
         {
         }
 
+        public override void pause()
+        {
+            lock (requestLock)
+            {
+                requestedState = TaskState.INTERRUPTED;
+            }
+        }
+
         public override void stop()
         {
-            setState(TaskState.ABORTED);
+            lock (requestLock)
+            {
+                requestedState = TaskState.ABORTED;
+            }
         }
 
         private void unpackInputContext()
@@ -125,6 +142,17 @@ namespace BinaryDataManager.BinaryTask
 
         private bool isTaskInterrupted()
         {
+            // A pause or stop takes effect here, where no request is out, so its event comes only
+            // once the loop has stopped sending; one asked for before the task started is taken at
+            // the first check.
+            lock (requestLock)
+            {
+                if (requestedState.HasValue)
+                {
+                    setState(requestedState.Value);
+                    requestedState = null;
+                }
+            }
             // Any of these states ends the work; COMPLETED is not included because it is set only
             // after the last chunk.
             return (getState == TaskState.INTERRUPTED || getState == TaskState.ABORTED || getState == TaskState.FAILED);

@@ -567,12 +567,13 @@ namespace BinaryDataManager.Manager
                 // add handlers
                 downloadCancelHandlers.AddOrUpdateDictionary(blobId, donwloadCancelHandler);
 
-                // check for state of task
-                if(downloadTask.getState == TaskState.UN_SCHEDULED){
+                // A task the manager has started stands in the in-progress queue, and may still
+                // read UN_SCHEDULED until its start has run.
+                if(downloadTask.getState == TaskState.UN_SCHEDULED && !inProgressQueue.Contains(downloadTask)){
                     scheduledQueue.Remove(downloadTask);
                     downloadTask.unsubscribeForTaskUpdates(this);
                 }
-                else if(downloadTask.getState == TaskState.IN_PROGRESS){
+                else if(downloadTask.getState == TaskState.IN_PROGRESS || inProgressQueue.Contains(downloadTask)){
                     downloadTask.stop();
                     inProgressQueue.Remove(downloadTask);
                 }
