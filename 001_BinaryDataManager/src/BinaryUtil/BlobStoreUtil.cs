@@ -124,18 +124,12 @@ namespace BinaryDataManager.BinaryUtil
         public static string GetBase64FromFile(string filePath)
         {
 
-            // A missing file gives the empty string, which callers report as no content.
+            // A missing file, or a directory, gives the empty string, which callers report as no
+            // content.
             if (!System.IO.File.Exists(filePath))
             {
                 BinaryLogger.getSharedInstance.logError("File Not found");
                 return "";
-            }
-
-            System.IO.FileAttributes attribute = System.IO.File.GetAttributes(filePath);
-
-            if (attribute.HasFlag(System.IO.FileAttributes.Directory))
-            {
-                BinaryLogger.getSharedInstance.logError("File path has directory");
             }
 
             byte[] bytes = System.IO.File.ReadAllBytes(filePath);
