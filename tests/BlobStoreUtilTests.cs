@@ -41,6 +41,8 @@ namespace Tests
 
                 Assert.True(BlobStoreUtil.DeleteBlobFile(Path.Combine(blobs, "renamed.jpg")));
                 Assert.False(File.Exists(Path.Combine(blobs, "renamed.jpg")));
+                Assert.False(BlobStoreUtil.DeleteBlobFile(Path.Combine(blobs, "gone.bin")));
+                Assert.False(BlobStoreUtil.DeleteBlobFile(blobs));
                 Assert.True(BlobStoreUtil.DeleteAllBinaryFiles());
                 Assert.Empty(Directory.GetFiles(blobs));
             }

@@ -97,11 +97,7 @@ namespace BinaryDataManager.BinaryUtil
          */
         public static bool DeleteBlobFile(string base64filePath)
         {
-            // GetAttributes throws when the path does not exist, so a missing file raises rather
-            // than returning false.
-            System.IO.FileAttributes attribute = System.IO.File.GetAttributes(base64filePath);
-
-            if (attribute.HasFlag(System.IO.FileAttributes.Directory))
+            if (System.IO.Directory.Exists(base64filePath))
             {
                 BinaryLogger.getSharedInstance.logError("File path has directory");
 
