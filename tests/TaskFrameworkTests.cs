@@ -34,6 +34,7 @@ namespace Tests
                 // In the second round the second task lingers, so a third task started too early
                 // would be seen.
                 if (round == 2) thirdStarted.Wait(1000);
+                task.InputContext["written by second"] = true;
                 secondDone = true;
             });
             LordevelSyncTask third = leaf("third", task =>
@@ -42,7 +43,9 @@ namespace Tests
                 thirdInput = new Dictionary<string, object>(task.InputContext);
                 thirdStarted.Set();
             });
+            first.InputContext["own"] = "first's";
             LordevelSyncTask parent = new LordevelSyncTask("parent");
+            parent.InputContext["shared"] = "parent's";
             parent.addDependencyBetween(first, third);
             parent.addDependencyBetween(second, third);
             TaskEventRecorder recorder = new TaskEventRecorder();
@@ -63,6 +66,10 @@ namespace Tests
                 Assert.True(thirdInput.ContainsKey("second"));
                 Assert.True(parent.OutputContext.ContainsKey("third"));
                 Assert.False(parent.OutputContext.ContainsKey("first"));
+                // An initial subtask keeps its own input beside the parent's, and no sibling shares it.
+                Assert.Equal("first's", first.InputContext["own"]);
+                Assert.Equal("parent's", first.InputContext["shared"]);
+                Assert.False(first.InputContext.ContainsKey("written by second"));
             }
             List<TaskEvent> events = recorder.received();
             Assert.Contains(events, e => e.getPreviousTaskState() == TaskState.NotStarted && e.getCurrentTaskState() == TaskState.Started);
@@ -78,6 +85,9 @@ namespace Tests
                 parent.addSubTask(new LordevelSyncTask());
             }
             Assert.Throws<TooManySubTasksException>(() => parent.addSubTask(new LordevelSyncTask()));
+            // A task already present is no new subtask, also when the list is full.
+            parent.addSubTask(parent.SubTasks[0]);
+            parent.addSubTasks(new List<LordevelSyncTask> { parent.SubTasks[1], parent.SubTasks[1] });
 
             LordevelSyncTask root = new LordevelSyncTask("root");
             LordevelSyncTask child = new LordevelSyncTask("child");
@@ -215,6 +225,18 @@ namespace Tests
             Assert.Equal(TaskErrorCodes.TASK_NESTED_ERROR_CODE, nested.getErrorCode);
             Assert.Equal(bad.getName(), nested.getTaskName);
             Assert.Same(own, nested.InnerException);
+
+            // Any other exception from the execute block errors the task too.
+            InvalidOperationException thrown = new InvalidOperationException("execute failed");
+            LordevelSyncTask failing = new LordevelSyncTask(null, (task, output, error) => throw thrown);
+            LordevelSyncTask failingParent = new LordevelSyncTask("failing parent");
+            failingParent.addSubTask(failing);
+            TaskEventRecorder failingRecorder = new TaskEventRecorder();
+            failingParent.subscribeForTaskUpdates(failingRecorder);
+            failingParent.start();
+            failingRecorder.waitFor(e => e.getCurrentTaskState() == TaskState.Errored);
+            Assert.Same(thrown, ((List<Exception>)failing.ErrorContext[TaskConstants.ERROR_CONTEXT])[0]);
+            Assert.Same(thrown, ((List<Exception>)failingParent.ErrorContext[TaskConstants.ERROR_CONTEXT])[0].InnerException);
         }
 
         [Fact]

@@ -140,8 +140,8 @@ namespace TaskFramework.Core
         public void addSubTask(LordevelSyncTask task)
         {
             // Checked before the state check, so a started task that is full reports too many
-            // subtasks rather than already started.
-            if (subTasks.Count() >= TaskConstants.MAX_NUMBER_OF_SUBTASKS)
+            // subtasks rather than already started. A task already present is no new subtask.
+            if (subTasks.Count() >= TaskConstants.MAX_NUMBER_OF_SUBTASKS && !subTasks.Contains(task))
             {
                 throw new TooManySubTasksException(getName(), getID());
             }
@@ -176,9 +176,8 @@ namespace TaskFramework.Core
 
         public void addSubTasks(List<LordevelSyncTask> tasks)
         {
-            // Counts every item in the list, including ones already present or duplicated, so the
-            // limit check can reject lists that would fit.
-            if (subTasks.Count() + tasks.Count() > TaskConstants.MAX_NUMBER_OF_SUBTASKS)
+            // Counts only the tasks that are not subtasks yet, each once.
+            if (subTasks.Count() + tasks.Except(subTasks).Count() > TaskConstants.MAX_NUMBER_OF_SUBTASKS)
             {
                 throw new TooManySubTasksException(getName(), getID());
             }
@@ -314,9 +313,19 @@ namespace TaskFramework.Core
             }
         }
 
-        public void subscribeForTaskUpdates(ITaskListener listener) => listeners.Add(listener);
+        /// <summary>
+        /// Under the notification lock, so a listener that unsubscribes while an event is being sent
+        /// does not change the set during its enumeration.
+        /// </summary>
+        public void subscribeForTaskUpdates(ITaskListener listener)
+        {
+            lock (notificationLock) listeners.Add(listener);
+        }
 
-        public void unsubscribeForTaskUpdates(ITaskListener listener) => listeners.Remove(listener);
+        public void unsubscribeForTaskUpdates(ITaskListener listener)
+        {
+            lock (notificationLock) listeners.Remove(listener);
+        }
 
         /// <summary>
         /// task1 and task2 are added as subtasks if missing. Direction is as recorded by
@@ -589,8 +598,8 @@ namespace TaskFramework.Core
         }
 
         /// <summary>
-        /// Runs asynchronously and returns at once. Only InvalidTaskInputException is caught; other
-        /// exceptions end the background task without a state change.
+        /// Runs asynchronously and returns at once. InvalidTaskInputException is reported as invalid
+        /// input; any other exception from validation or execution is raised as this task's error.
         /// </summary>
         public void start()
         {
@@ -633,6 +642,10 @@ namespace TaskFramework.Core
                 {
                     handleInvalidInput(exp);
                 }
+                catch (Exception exp)
+                {
+                    raiseError(exp);
+                }
             }).Start();
         }
 
@@ -673,8 +686,8 @@ namespace TaskFramework.Core
             // No initial nodes, such as no subtasks at all, ends the task immediately.
             if (initialTaskIndices.Count() > 0)
             {
-                // The parent's input is copied into each initial task, then startOffTasks assigns
-                // the parent's InputContext itself, replacing that copy.
+                // The parent's input is copied into each initial task's own input, which
+                // startOffTasks keeps.
                 sendInputsToInitialTasks(initialTaskIndices);
                 startOffTasks(initialTaskIndices);
             }
@@ -700,7 +713,7 @@ namespace TaskFramework.Core
         {
             foreach (int index in initialTaskIndices)
             {
-                startOffTask(index, InputContext);
+                startOffTask(index, subTasks[index].InputContext);
             }
         }
 

@@ -24,21 +24,28 @@ namespace TaskFramework.CustomCollections
         public T Dequeue()
         {
             // Waiting outside the lock lets producers keep enqueuing while consumers block.
+            Interlocked.Increment(ref _waiting);
             _semaphore.WaitOne();
+            Interlocked.Decrement(ref _waiting);
             lock (_queue)
             {
+                // Only Dispose wakes a consumer with nothing queued.
+                if (_queue.Count == 0) throw new ObjectDisposedException(GetType().Name);
                 return _queue.Dequeue();
             }
         }
 
         private Queue<T> _queue = new Queue<T>();
         private Semaphore _semaphore = new Semaphore(0, int.MaxValue);
+        private int _waiting;
 
         void IDisposable.Dispose()
         {
             if (_semaphore != null)
             {
-                _semaphore.Release();
+                // Wakes every consumer blocked in Dequeue, then closes the handle.
+                if (_waiting > 0) _semaphore.Release(_waiting);
+                _semaphore.Dispose();
                 _semaphore = null;
             }
         }
