@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using BinaryDataManager.Constants;
 using BinaryDataManager.FFI;
 using Framework;
 using Logger.Core;
@@ -51,7 +52,8 @@ namespace Tests
             {
                 foreach (double chunkSize in new[] { 10000.0, 0.0 })
                 {
-                    string id = "r" + chunkSize;
+                    // A key value holding a space, "&" and "=" names one record.
+                    string id = "r" + chunkSize + " & id=other";
                     byte[] expected = store.AddRecord(id, 64 * 1024 + 17);
                     string blobId = store.Create(id, chunkSize);
                     int before = store.Server.Received().Count;
@@ -91,6 +93,9 @@ namespace Tests
             using (BinaryStore store = new BinaryStore())
             {
                 Assert.NotNull(download("12345", false)["errorCode"]);
+                ScriptCall pause = new ScriptCall();
+                BinaryDataFFI.PauseDownload("12345", pause.Success, pause.Error);
+                Assert.Equal(BinaryErrorConstants.CODE_DOWNLOAD_TASK_NOT_CREATED, pause.Next(false)["errorCode"]);
 
                 store.Sql("INSERT INTO photos (id, name) VALUES ('absent', 'no file on the server')");
                 string blobId = store.Create("absent", 1000.0);
@@ -122,6 +127,16 @@ namespace Tests
                 ScriptCall after = new ScriptCall();
                 BinaryDataFFI.getBinaryDataFilePath(BinaryStore.Db, BinaryStore.Table, "image", store.Pk("r1"), after.Success, after.Error);
                 Assert.Equal(filePath, after.Next(true)["FilePath"]);
+
+                // A blob reference without its blob-store row has no path, and can still be
+                // downloaded.
+                byte[] expected = store.AddRecord("dangling", 3000);
+                store.Sql("UPDATE photos SET blobref_image = '999' WHERE id = 'dangling'");
+                ScriptCall dangling = new ScriptCall();
+                BinaryDataFFI.getBinaryDataFilePath(BinaryStore.Db, BinaryStore.Table, "image", store.Pk("dangling"), dangling.Success, dangling.Error);
+                Assert.Equal(BinaryErrorConstants.CODE_INVALID_STATE_FOR_BINARY_OPERATION, dangling.Next(false)["errorCode"]);
+                Assert.Equal("999", store.Create("dangling", 1000.0));
+                Assert.Equal(expected, File.ReadAllBytes((string)download("999", true)["FilePath"]));
             }
         }
 

@@ -23,6 +23,12 @@ namespace Tests
                 string saved = BlobStoreUtil.SaveBase64File("photo.jpg", Convert.ToBase64String(bytes));
                 Assert.Equal(Path.Combine(blobs, "photo.jpg"), saved);
                 Assert.Equal(bytes, File.ReadAllBytes(saved));
+                // A payload that is no base64 gives null and leaves the saved file alone.
+                Assert.Null(BlobStoreUtil.SaveBase64File("photo.jpg", "not base64!"));
+                Assert.Equal(bytes, File.ReadAllBytes(saved));
+                // An instance keeps the blob folder.
+                new BlobStoreUtil();
+                Assert.Equal(saved, BlobStoreUtil.SaveBase64File("photo.jpg", Convert.ToBase64String(bytes)));
                 Assert.Equal(Convert.ToBase64String(bytes), BlobStoreUtil.GetBase64FromFile(saved));
                 LuaTable base64s = BlobStoreUtil.GetBase64FromFiles(new List<object> { saved, saved });
                 Assert.Equal(2, base64s.getLength());
@@ -34,6 +40,10 @@ namespace Tests
                 Assert.Equal("hello.b64_binary", decoded[0]);
                 Assert.Equal("hello", File.ReadAllText(Path.Combine(blobs, "hello.b64_binary")));
                 Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(blobs, "photo.b64_binary")));
+                // Text that is no base64 gives no path and leaves the earlier copy alone.
+                File.WriteAllText(Path.Combine(blobs, "hello.b64"), "not base64!");
+                Assert.Null(BlobStoreUtil.DecodeBase64Files(new List<object> { Path.Combine(blobs, "hello.b64") })[0]);
+                Assert.Equal("hello", File.ReadAllText(Path.Combine(blobs, "hello.b64_binary")));
 
                 Assert.True(BlobStoreUtil.RenameFile(saved, Path.Combine(blobs, "renamed.jpg")).Result);
                 Assert.False(File.Exists(saved));

@@ -152,5 +152,49 @@ namespace Tests
                 Assert.All(downloads, download => Assert.True(download.Idle(0), "a cancelled download called back"));
             }
         }
+
+        [Fact]
+        public void PausesFreeSlotsForWaitingDownloadsAndDownloadsNotRunningCancelAtOnce()
+        {
+            using (BinaryStore store = new BinaryStore())
+            {
+                string[] running = { "a", "b", "c" };
+                string[] blobIds = running.Select(record => { store.AddRecord(record, Size); return store.Create(record, Chunk); }).ToArray();
+                foreach (string blobId in blobIds)
+                {
+                    BinaryDataFFI.StartDownload(blobId, new ScriptCall().Success, null);
+                }
+                store.AddRecord("queued", 1000);
+                string queued = store.Create("queued", Chunk);
+                BinaryDataFFI.StartDownload(queued, new ScriptCall().Success, null);
+                byte[] expected = store.AddRecord("waiting", 100000);
+                string waiting = store.Create("waiting", Chunk);
+                ScriptCall finished = new ScriptCall();
+                BinaryDataFFI.StartDownload(waiting, finished.Success, finished.Error);
+
+                // A download waiting for a slot is cancelled at once and never requested.
+                ScriptCall cancelQueued = new ScriptCall();
+                BinaryDataFFI.CancelDownload(queued, cancelQueued.Success, cancelQueued.Error);
+                Assert.Empty(cancelQueued.Next(true).hashKeys);
+                Assert.Null(store.BlobRow(queued, "id"));
+
+                // Each pause frees a slot; the waiting download takes one.
+                whileRunning(store.Server);
+                foreach (string blobId in blobIds)
+                {
+                    ScriptCall pause = new ScriptCall();
+                    BinaryDataFFI.PauseDownload(blobId, pause.Success, pause.Error);
+                    pause.Next(true);
+                }
+                Assert.True(expected.SequenceEqual(File.ReadAllBytes((string)finished.Next(true)["FilePath"])), "the waiting download differs");
+                Assert.DoesNotContain(store.Server.Received(), request => request.Path.Contains("id=queued"));
+
+                // A paused download is cancelled at once too.
+                ScriptCall cancelPaused = new ScriptCall();
+                BinaryDataFFI.CancelDownload(blobIds[0], cancelPaused.Success, cancelPaused.Error);
+                Assert.Empty(cancelPaused.Next(true).hashKeys);
+                Assert.Null(store.BlobRow(blobIds[0], "id"));
+            }
+        }
     }
 }

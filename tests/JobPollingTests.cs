@@ -71,18 +71,28 @@ namespace Tests
             }
         }
 
+        public void Offer(LuaTable jobs)
+        {
+            lock (this) offered = jobs;
+        }
+
         /// <summary>
         /// Offers the jobs, lets the loop take them and waits for one outcome a job.
         /// </summary>
-        public List<Tuple<bool, Dictionary<string, string>>> Run(params LuaTable[] jobs)
+        public List<Tuple<bool, Dictionary<string, string>>> Run(params LuaTable[] jobs) => Run(jobs.Length, jobs);
+
+        /// <summary>
+        /// Offers the jobs, lets the loop take them and waits for the given number of outcomes.
+        /// </summary>
+        public List<Tuple<bool, Dictionary<string, string>>> Run(int outcomeCount, params LuaTable[] jobs)
         {
             LuaTable table = new LuaTable();
             foreach (LuaTable job in jobs) table.Add(job);
-            lock (this) offered = table;
+            Offer(table);
             int prepared = PrepareCalls;
             PollingUtility.notifyToProcessJobs();
             List<Tuple<bool, Dictionary<string, string>>> outcomes = new List<Tuple<bool, Dictionary<string, string>>>();
-            foreach (LuaTable job in jobs)
+            for (int i = 0; i < outcomeCount; i++)
             {
                 Assert.True(Outcomes.TryTake(out Tuple<bool, Dictionary<string, string>> outcome, 30000), "no outcome came");
                 outcomes.Add(outcome);
@@ -147,10 +157,21 @@ namespace Tests
                 string file = Path.Combine(local.Path, "upload.bin");
                 File.WriteAllBytes(file, new byte[] { 0, 1, 2, 250 });
 
-                List<Tuple<bool, Dictionary<string, string>>> outcomes = script.Run(
+                LuaTable withoutD = PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(file));
+                ((LuaTable)((LuaTable)withoutD["params"])["payload"]).Remove("d");
+                LuaTable withoutUrl = PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(file));
+                withoutUrl.Remove("url");
+                // A job table without its URL is skipped; the others each give one outcome.
+                List<Tuple<bool, Dictionary<string, string>>> outcomes = script.Run(4,
                     PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(Path.Combine(local.Path, "absent.bin"))),
                     PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(null)),
+                    withoutD,
+                    withoutUrl,
                     PollingScript.Job(server.BaseUrl + "upload", "74", "false", syncObject(file)));
+                Assert.False(outcomes[2].Item1);
+                Assert.Equal("0", outcomes[2].Item2["statusCode"]);
+                Assert.Contains("could not be prepared", outcomes[2].Item2["errorResponse"]);
+                outcomes.RemoveAt(2);
                 Assert.False(outcomes[0].Item1);
                 Assert.Equal("0", outcomes[0].Item2["statusCode"]);
                 Assert.Contains("No content found in the file", outcomes[0].Item2["errorResponse"]);
@@ -218,6 +239,13 @@ namespace Tests
                 Assert.False(script.WaitForPrepare(prepared + 1, 500), "an empty table did not make the loop wait");
                 PollingUtility.notifyToPrepareJobs();
                 Assert.True(script.WaitForPrepare(prepared + 1));
+
+                // A null job list waits the same way.
+                script.Offer(null);
+                PollingUtility.notifyToProcessJobs();
+                Assert.False(script.WaitForPrepare(prepared + 2, 500), "a null job list did not make the loop wait");
+                PollingUtility.notifyToPrepareJobs();
+                Assert.True(script.WaitForPrepare(prepared + 2));
             }
         }
     }

@@ -135,12 +135,17 @@ namespace Windows.Web.Http
         }
     }
 
-    public class HttpResponseMessage
+    public class HttpResponseMessage : IDisposable
     {
         public HttpStatusCode StatusCode { get; internal set; }
         public string ReasonPhrase { get; internal set; }
         public IHttpContent Content { get; internal set; }
         public bool IsSuccessStatusCode => (int)StatusCode >= 200 && (int)StatusCode <= 299;
+
+        /// <summary>
+        /// The response holds only its bytes, read in full when it came, so nothing is left open.
+        /// </summary>
+        public void Dispose() {}
     }
 
     /// <summary>

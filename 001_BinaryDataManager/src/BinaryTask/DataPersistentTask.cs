@@ -22,11 +22,11 @@ namespace BinaryDataManager.BinaryTask
     public class DataPersistentTask : LordevelSyncTask
     {
         private BlockingCollection<Chunk> queue;
-        private int totalFileSize;
+        private long totalFileSize;
         private FileHandler fileHandler;
         private String filePath;
         private String blobId;
-        private int totalBytesDownloaded;
+        private long totalBytesDownloaded;
         #region Instantiation
         public DataPersistentTask(String name) : base(name)
         {
@@ -67,9 +67,17 @@ namespace BinaryDataManager.BinaryTask
                 while (true)
                 {
 
-                    // Take blocks until a part arrives. Once the queue has been disposed it
-                    // throws, which is why the catch below is taken.
-                    Chunk nextChunk = queue.Take();
+                    // Take blocks until a part arrives. Once a requeue has completed the queue it
+                    // throws, and the loop ends so that the partial file is deleted below.
+                    Chunk nextChunk;
+                    try
+                    {
+                        nextChunk = queue.Take();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        break;
+                    }
                     // An empty buffer is the end marker. Pause, stop, error and completion all
                     // enqueue one.
                     if (!isInputAvailable(nextChunk))
@@ -150,7 +158,7 @@ namespace BinaryDataManager.BinaryTask
                     BinaryLogger.getSharedInstance.logDebug("[DataPersistentTask - taskEventReceived] Added chunk with offset " + chunk.getOffset() + " to the queue..");
                     if (taskEvent.getOutputContext().ContainsKey(BinaryConstants.TOTAL_FILE_SIZE))
                     {
-                        totalFileSize = (int)taskEvent.getOutputContext()[BinaryConstants.TOTAL_FILE_SIZE];
+                        totalFileSize = (long)taskEvent.getOutputContext()[BinaryConstants.TOTAL_FILE_SIZE];
                     }
                     else
                     {
@@ -184,11 +192,10 @@ namespace BinaryDataManager.BinaryTask
                             queue.Add(getEmptyChunk());
                             break;
                         case TaskState.QUEUED:
-                            // Disposing the queue makes any blocked Take in the writer throw.
-                            // Setting QUEUED first or afterwards leaves endTask returning early
-                            // for this state.
-                            queue.Dispose();
+                            // QUEUED is set first, so the writer that the completed queue ends
+                            // sees it and deletes the partial file.
                             setState(TaskState.QUEUED);
+                            queue.CompleteAdding();
                             break;
                         case TaskState.ERRORED:
                             // The error context is copied so that it outlives the network task's

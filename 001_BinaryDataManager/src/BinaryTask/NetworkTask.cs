@@ -16,8 +16,8 @@ namespace BinaryDataManager.BinaryTask
     public class NetworkTask : LordevelSyncTask, OnResponseCallback
     {
         private int chunkSize = 1000000;
-        private int totalBytesDownloaded = 0;
-        private int totalFileSize = 0;
+        private long totalBytesDownloaded = 0;
+        private long totalFileSize = 0;
 
         private string clientID;
         private string sessionID;
@@ -71,12 +71,12 @@ namespace BinaryDataManager.BinaryTask
                 chunkSize = (int)(Double)binaryDataObject[BinaryConstants.CHUNK_SIZE];
 
             if (binaryDataObject.ContainsKey(BinaryConstants.TOTAL_BYTES_DOWNLOADED))
-                totalBytesDownloaded = (int)binaryDataObject[BinaryConstants.TOTAL_BYTES_DOWNLOADED];
+                totalBytesDownloaded = (long)binaryDataObject[BinaryConstants.TOTAL_BYTES_DOWNLOADED];
 
             BinaryLogger.getSharedInstance.logDebug("Starting download for " + totalBytesDownloaded);
 
             if (binaryDataObject.ContainsKey(BinaryConstants.TOTAL_FILE_SIZE))
-                totalFileSize = (int) binaryDataObject[BinaryConstants.TOTAL_FILE_SIZE];
+                totalFileSize = (long) binaryDataObject[BinaryConstants.TOTAL_FILE_SIZE];
 
             if (binaryDataObject.ContainsKey(BinaryConstants.DOWNLOAD_URL))
                 url = (String) binaryDataObject[BinaryConstants.DOWNLOAD_URL];
@@ -169,8 +169,8 @@ namespace BinaryDataManager.BinaryTask
                 foreach (var key in pkTable.Keys)
                 {
                     // Each primary-key column becomes a query parameter in dictionary order; keys
-                    // and values go in unescaped.
-                    url = string.Format("{0}&{1}={2}", url, key, pkTable[key]);
+                    // and values are escaped, so a value holding "&" or "=" stays one value.
+                    url = string.Format("{0}&{1}={2}", url, Uri.EscapeDataString(key), Uri.EscapeDataString(pkTable[key]));
                 }
             }
 
@@ -221,7 +221,11 @@ namespace BinaryDataManager.BinaryTask
         {
             BinaryLogger.getSharedInstance.logTrace("unpack Input Context..");
             unpackInputContext();
+            BinaryAsyncHttpClient client = httpClient;
             downloadChunk();
+            // The download loop has ended here, whichever way it ended; a run resumed since then
+            // has a client of its own.
+            client.Dispose();
         }
 
         private BinaryDataException isErrorResponse(String data)
@@ -237,7 +241,8 @@ namespace BinaryDataManager.BinaryTask
                 
                 if (error == null)
                 {
-                    return null;
+                    return new BinaryDataException(BinaryErrorConstants.CODE_BINARY_DOWNLOAD_FAILED,
+                        BinaryErrorConstants.MSG_BINARY_DOWNLOAD_FAILED + " due to a reply without its d object", blobId);
                 }
 
                 if (error.GetNamedBoolean("error"))
@@ -251,6 +256,9 @@ namespace BinaryDataManager.BinaryTask
             catch (System.Exception e)
             {
                 BinaryLogger.getSharedInstance.logDebug(e.StackTrace);
+                // A reply that is no readable error envelope fails the download too.
+                exception = new BinaryDataException(BinaryErrorConstants.CODE_BINARY_DOWNLOAD_FAILED,
+                    String.Format("{0} due to {1}", BinaryErrorConstants.MSG_BINARY_DOWNLOAD_FAILED, e.Message), e, blobId);
             }
             return exception;
         }
@@ -282,9 +290,8 @@ namespace BinaryDataManager.BinaryTask
                 BinaryLogger.getSharedInstance.logTrace("[NetworkTask] -> Asterisk Received in Content-Range");
                 return;
             }
-            // int.Parse throws on a non-numeric total, and sizes above int.MaxValue cannot be held
-            // here.
-            totalFileSize = int.Parse(size);
+            // long.Parse throws on a non-numeric total.
+            totalFileSize = long.Parse(size);
             BinaryLogger.getSharedInstance.logTrace("[NetworkTask] Total File Size calculated is " + totalFileSize);
         }
 
@@ -307,8 +314,8 @@ namespace BinaryDataManager.BinaryTask
                     var contentType = httpClient.getResponseHeader("content-type");
 
                     // On a 200 reply, a JSON body is read as a possible server error envelope, not
-                    // as file data; if it has no error flag set, nothing is emitted and the state
-                    // is left unchanged.
+                    // as file data; an envelope with its error flag unset emits nothing and leaves
+                    // the state unchanged, any other JSON body fails the download.
                     if (contentType != null && (contentType).Equals("application/json", StringComparison.CurrentCultureIgnoreCase))
                     {
                         var binaryException = isErrorResponse(Encoding.UTF8.GetString(responseData));
@@ -327,14 +334,14 @@ namespace BinaryDataManager.BinaryTask
                         BinaryLogger.getSharedInstance.logDebug("[NetworkTask - onHttpResponse] Size of total file downloaded.. "+ httpClient.GetResponse().Length);
                         ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("DataChunk", chunk);
                         ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("IsDownloadComplete", true);
-                        ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary (BinaryConstants.TOTAL_FILE_SIZE, responseData.Length);
+                        ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary (BinaryConstants.TOTAL_FILE_SIZE, (long)responseData.Length);
                         taskContextUpdated();
                         BinaryLogger.getSharedInstance.logDebug(
                             "[NetworkTask - onHttpResponse] - File Download Complete with status code 200!!");
                         setState(TaskState.COMPLETED);
                     }
-                    // The client is disposed only on the 200 path; the 206 path keeps it for the
-                    // next range request.
+                    // A 200 reply ends the loop; the 206 path keeps the client for the next range
+                    // request, and execute disposes it once the loop has ended.
                     httpClient.Dispose();
                     break;
 

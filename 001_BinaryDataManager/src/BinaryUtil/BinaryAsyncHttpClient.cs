@@ -60,14 +60,13 @@ namespace BinaryDataManager.BinaryUtil
         }
 
         /// <summary>
-        /// Only logs. Callers get no status back, and ResponseMessage keeps whatever value it had
-        /// before.
+        /// Only logs; SendRequest reports the failure to the script.
         /// </summary>
         protected void BuildErrors(Exception ex)
         {
-            // A timeout through the cancellation token arrives as TaskCanceledException and is
-            // logged as a connection abort.
-            if (ex is TaskCanceledException)
+            // A timeout through the cancellation token arrives as TaskCanceledException, wrapped in
+            // the AggregateException of the blocking wait, and is logged as a connection abort.
+            if (ex.GetBaseException() is TaskCanceledException)
             {
                 BinaryLogger.getSharedInstance.logDebug("TaskCanceledException");
                 BinaryLogger.getSharedInstance.logDebug("StatusCode " + (int)WebErrorStatus.ConnectionAborted);
@@ -107,11 +106,14 @@ namespace BinaryDataManager.BinaryUtil
         /// <summary>
         /// Builds a new request and client for each job, then sends synchronously. The payload is
         /// processed before sending, so callback errors from ExtractData happen on this thread.
+        /// The previous job's client and response are disposed first.
         /// </summary>
         public void CreatePostRequest(Job job)
         {
 
             RequestMessage = new HttpRequestMessage(HttpMethod.Post, new Uri(job.getUrl()));
+            Client?.Dispose();
+            ResponseMessage?.Dispose();
             Client = new HttpClient(Filter);
             if (job.getHeaders() != null)
             {
@@ -140,8 +142,8 @@ namespace BinaryDataManager.BinaryUtil
 
         /// <summary>
         /// Turns each payload entry into a string. LuaTable values are rewritten in place and
-        /// serialized to JSON, other values use ToString. An entry that throws is logged and left
-        /// out, and the other entries are still sent.
+        /// serialized to JSON, other values use ToString. An entry that throws, such as a table
+        /// without "d" or "syncobjects", ends the job with the error callback and gives null.
         /// </summary>
         public Dictionary<string, string> ExtractData(Dictionary<string, object> payload, Job job)
         {
@@ -178,8 +180,7 @@ namespace BinaryDataManager.BinaryUtil
                                 Framework.LuaTable dLuaTable = httpParams[OnDemandUtilityConstants.SERVER_RESPONSE_D] as Framework.LuaTable;
                                 Framework.LuaTable syncObjectsArray = dLuaTable[OnDemandUtilityConstants.SYNC_OBJECTS] as LuaTable;
                                 // Only the first sync object is changed. This throws if "d" or
-                                // "syncobjects" is missing, and the catch below swallows the
-                                // exception.
+                                // "syncobjects" is missing, and the catch below reports it.
                                 Framework.LuaTable syncObjectsFirstElementTable = syncObjectsArray[0] as Framework.LuaTable;
 
 
@@ -285,6 +286,12 @@ namespace BinaryDataManager.BinaryUtil
                     catch (Exception e)
                     {
                         BinaryLogger.getSharedInstance.logError("BINARY [lordevel.sync.pollingThread.post] Exception occured while preparing params for blob id:" + job.getBlobid() + " with exception :" + e.ToString());
+                        Framework.LuaTable errorTable = new LuaTable();
+                        errorTable.setTable("errorMessage", "The params of the request could not be prepared: " + e.Message);
+                        Dictionary<String, String> result = new Dictionary<string, string> { { OnDemandUtilityConstants.JOB_BLOBID, job.getBlobid() }, { OnDemandUtilityConstants.REQUEST_STATE, job.getReqState() },
+                            { OnDemandUtilityConstants.STATUS_CODE, "0" }, { OnDemandUtilityConstants.ERROR_RESPONSE, errorTable.ToString() } };
+                        RegisteredCallbackUtility.getUniversalErrorCallbackHandler()?.doExecuteClosure(new Object[] { result }, false);
+                        return null;
                     }
                 }
             return extractedData;
@@ -351,6 +358,8 @@ namespace BinaryDataManager.BinaryUtil
             catch (Exception ex)
             {
                 BuildErrors(ex);
+                // No response came for this job.
+                ResponseMessage = null;
                 result[OnDemandUtilityConstants.STATUS_CODE] = "0";
                 result[OnDemandUtilityConstants.ERROR_RESPONSE] = ex.GetBaseException().Message;
             }

@@ -27,9 +27,9 @@ namespace BinaryDataManager.BinaryUtil
 
         public BlobStoreUtil()
         {
-            // Reassigns the shared static, so each new instance descends one level further into a
-            // folder of that name; this throws if the subfolder does not exist.
-            storagefolder = storagefolder.GetFolderAsync(BinaryConstants.PARENT_DIRECTORY_NAME).AsTask().Result;
+            // Sets the shared static to the blob subfolder of the local folder, as CreateBlobsDir
+            // does; this throws if the subfolder does not exist.
+            storagefolder = ApplicationData.Current.LocalFolder.GetFolderAsync(BinaryConstants.PARENT_DIRECTORY_NAME).AsTask().Result;
         }
 
         public static async Task<bool> RenameFile(string OldFilePath, string NewFilePath)
@@ -193,9 +193,10 @@ namespace BinaryDataManager.BinaryUtil
             System.IO.Stream fos = null;
             try
             {
-                // The returned path is built before creation, so it is returned even if writing
-                // later fails.
                 filepath = System.IO.Path.Combine(storagefolder.Path, fileName);
+                // Decoded before the file is touched, so a payload that is no base64 leaves an
+                // existing file as it was.
+                byte[] decodedString = System.Convert.FromBase64String(base64);
 
                 // ReplaceExisting truncates an existing file, so it holds only the new payload.
                 StorageFile file = storagefolder.CreateFileAsync(fileName, Windows.Storage.CreationCollisionOption.ReplaceExisting).AsTask().Result;
@@ -206,7 +207,6 @@ namespace BinaryDataManager.BinaryUtil
                 }
 
                 fos = file.OpenStreamForWriteAsync().Result;
-                byte[] decodedString = System.Convert.FromBase64String(base64);
 
                 using (var writer = new System.IO.BinaryWriter(fos))
                 {
@@ -215,16 +215,14 @@ namespace BinaryDataManager.BinaryUtil
             }
             catch (System.Exception e)
             {
-                // Errors are logged and the path is still returned, so callers cannot tell a
-                // failed save from a good one.
+                // A failed save gives null, as a file that could not be made does.
                 BinaryLogger.getSharedInstance.logError("File Not found" + e.Message);
+                return null;
             }
             finally
             {
                 fos?.Dispose();
             }
-            // If the Combine above threw, filepath is still null and this line throws a
-            // NullReferenceException.
             return filepath.Replace(@"\\", @"\\\\\");
         }
 
@@ -248,13 +246,14 @@ namespace BinaryDataManager.BinaryUtil
                 // Converted to a name relative to storagefolder for CreateFileAsync; the method
                 // returns this relative form, not a full path.
                 sourceFilePath = sourceFilePath.Substring(storagefolder.Path.Length).TrimStart('\\', '/');
+                // Decoded before the copy is touched, so text that is no base64 leaves an earlier
+                // copy as it was.
+                byte[] decodedString = Convert.FromBase64String(base64);
 
                 // ReplaceExisting truncates an earlier decoded copy.
                 StorageFile dstFile = storagefolder.CreateFileAsync(sourceFilePath, Windows.Storage.CreationCollisionOption
                     .ReplaceExisting)
                     .AsTask().Result;
-
-                byte[] decodedString = Convert.FromBase64String(base64);
 
                 using (var fos = dstFile.OpenStreamForWriteAsync().Result)
                 {
@@ -267,6 +266,8 @@ namespace BinaryDataManager.BinaryUtil
             {
 
                 BinaryLogger.getSharedInstance.logError("Decode base 64 failed" + e.Message);
+                // A source that cannot be read or decoded gives null, not the path of a copy.
+                return null;
             }
             return sourceFilePath.Replace(@"\\", @"\\\");
         }

@@ -18,8 +18,8 @@ namespace BinaryDataManager.BinaryUtil
             BinaryLogger.getSharedInstance.logTrace("BINARY [lordevel.sync.pollingThread.listner] jsRawJobs called "+jsRawJobs.Length);
             JSLuaTable jobs = (JSLuaTable)jsRawJobs[0];
 
-            // Reads the length before the null check below, so a null table throws here.
-            BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] called actual array job size" + jobs.getLength());
+            // A null table is logged without a size and skipped by the check below.
+            BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] called actual array job size" + jobs?.getLength());
 
             if (jobs != null && jobs.getLength() > 0)
             {
@@ -39,8 +39,8 @@ namespace BinaryDataManager.BinaryUtil
         }
 
         /// <summary>
-        /// Exceptions are only logged and the partly filled job is still returned. The result is
-        /// never null, so the listener's null check does not filter bad jobs.
+        /// A job table that cannot be read, such as one without a request state, URL, blob id or
+        /// blob name, or with a null header value, gives null, which the listener skips.
         /// </summary>
         static private Job createJobFromMap(JSLuaTable luaTablejob)
         {
@@ -51,9 +51,9 @@ namespace BinaryDataManager.BinaryUtil
                 JSLuaTable jobObj = luaTablejob;
                 string val = null;
 
-                // Both branches read the same key. A missing key makes the indexer's ToString
-                // throw, and that lands in the catch.
-                if(jobObj.hashKeys.Contains(OnDemandUtilityConstants.REQUEST_STATE))
+                // A missing key is logged and makes the indexer's ToString throw, and that lands
+                // in the catch.
+                if(!jobObj.hashKeys.Contains(OnDemandUtilityConstants.REQUEST_STATE))
                 {
                     BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] Request state is missing in job request");
                     job.setReqState(jobObj[OnDemandUtilityConstants.REQUEST_STATE].ToString());
@@ -93,7 +93,7 @@ namespace BinaryDataManager.BinaryUtil
                 }
 
                 //setting url
-                if (jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_URL))
+                if (!jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_URL))
                 {
                     BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] URL is missing in job request");
                     job.setUrl(jobObj[OnDemandUtilityConstants.JOB_URL].ToString());
@@ -116,7 +116,7 @@ namespace BinaryDataManager.BinaryUtil
                     val = jobObj[OnDemandUtilityConstants.JOB_BLOBID].ToString();
                     job.setBlobid(val);
                 }
-                if(jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_BLOBNAME))
+                if(!jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_BLOBNAME))
                 {
                     BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] blobname is missing in job request");
                     job.setImageColumnName(jobObj[OnDemandUtilityConstants.JOB_BLOBNAME].ToString());
@@ -170,6 +170,7 @@ namespace BinaryDataManager.BinaryUtil
             catch (System.Exception e)
             {
                 BinaryLogger.getSharedInstance.logError("BINARY[lordevel.sync.pollingThread.listner] System.Exception occured while parsing the job request with System.Exception is :" + e.ToString());
+                job = null;
             }
             return job;
         }

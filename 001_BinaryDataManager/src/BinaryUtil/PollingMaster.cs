@@ -51,9 +51,9 @@ namespace BinaryDataManager.BinaryUtil
                     BinaryLogger.getSharedInstance.logTrace("BINARY [lordevel.sync.PollingUtility.pollingMaster] Jobs from native js");
                     if (nextJob != null)
                     {
-                        // A nil first result is treated as an empty table so the length check
-                        // below sends it to the no-jobs wait instead of dereferencing null.
-                        LuaTable nextJobIdTable = nextJob[0] is LuaNil ? new LuaTable() : nextJob[0] as LuaTable;
+                        // A nil or null first result is treated as an empty table so the length
+                        // check below sends it to the no-jobs wait instead of dereferencing null.
+                        LuaTable nextJobIdTable = nextJob[0] is LuaNil || nextJob[0] == null ? new LuaTable() : nextJob[0] as LuaTable;
 
                         // Jobs are handed on only when the first result table has at least one
                         // entry; otherwise the loop parks until notifyToPrepareJobs pulses it.

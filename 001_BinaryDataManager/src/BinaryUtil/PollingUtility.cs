@@ -22,6 +22,7 @@ namespace BinaryDataManager.BinaryUtil
         private static object getJobs;
 
         private static PollingUtility puInstance_;
+        private static readonly object instanceLock = new object();
 
         /* This is private constructor so that no object can
        create a new instance */
@@ -35,23 +36,26 @@ namespace BinaryDataManager.BinaryUtil
         the master copy of it */
         public static PollingUtility getInstance()
         {
-            // The null check is not locked, so two first callers on different threads could each
-            // build an instance and replace the lock objects.
-            if (puInstance_ == null)
+            // Locked, so two first callers on different threads get the same instance and the same
+            // lock objects.
+            lock (instanceLock)
             {
-                //if there is no instance available, create new one 
-                puInstance_ = new PollingUtility();
+                if (puInstance_ == null)
+                {
+                    //if there is no instance available, create new one 
+                    puInstance_ = new PollingUtility();
+                }
+                return puInstance_;
             }
-            return puInstance_;
         }
 
         //notification method for getNextJob being process to become complete 
         public static void notifyToProcessJobs()
         {
             BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.PollingUtility.notifyToProcessJobs] \tGot notified and invoking polling thread after inserting id in blob table");
-            // getPollingMaster never returns null here since the field is set at construction, so
-            // this branch is not taken as the code stands.
-            if (getInstance().getPollingMaster() == null)
+            // A stopped loop would never consume the pulse, so the thread is restarted instead of
+            // notifying, as notifyToPrepareJobs does.
+            if (getInstance().getPollingMaster() == null || !getInstance().getPollingMaster().getThreadState())
             {
                 /*If the current polling thread got suspended due to early termination in JS side then restart the thread again */
                 BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.PollingUtility.notifyToProcessJobs] Current thread got suspended and restarting the thread");

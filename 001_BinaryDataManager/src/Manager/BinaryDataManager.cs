@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using TaskFramework.Core;
 using TaskFramework.Constants;
@@ -54,7 +55,10 @@ namespace BinaryDataManager.Manager
         }
 
         /// <summary>clearBinaryDataManagerState</summary>
+        /// <remarks>This method and the others that read or change the tasks map, the queues and the
+        /// handlers run one at a time, whichever thread calls them.</remarks>
         /// <returns>void</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void clearBinaryDataManagerState(){
             BinaryLogger.getSharedInstance.logInfo("[BinaryDataManager clearBinaryDataManagerState] clearing tasks map ");
             // The tasks map is emptied first, so after this call every blobId needs a new
@@ -142,6 +146,7 @@ namespace BinaryDataManager.Manager
         /// <param name="downloadConfig">Dictionary</param>
         /// <param name="handler">onCreateTask</param>
         /// <returns>void</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void runcreateTask(String dbname, String tableName, String binaryColumnName, Dictionary<String, String> pkTable,
                                Dictionary<String, Object> downloadConfig, onCreateTask handler){
 
@@ -261,6 +266,7 @@ namespace BinaryDataManager.Manager
         /// <param name="options">Dictionary</param>
         /// <param name="binaryDeleteCompleteHandler">onBinaryDeleteComplete</param>
         /// <returns>void</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
          public void deleteBinaryObject(String databaseName, String tableName, String binaryColumnName,
                                        Dictionary<String, String> primaryKeyTable, Dictionary<String, Object> options,
                                        onBinaryDeleteComplete binaryDeleteCompleteHandler){
@@ -323,15 +329,15 @@ namespace BinaryDataManager.Manager
         private void setMetadataForDownload(String dbname, String blobId, Dictionary<string, object> inputContext){
             
             Dictionary<String, String> retrieveBinary = DownloadTaskUtil.getMetadataForBinaryDownload(dbname, blobId);
-            // Convert.ToInt32 throws on a non-numeric value and overflows above int.MaxValue, so
-            // sizes over about 2 GB cannot be represented here.
-            int totalBytesDownloaded = Convert.ToInt32(retrieveBinary[BinaryConstants.TOTAL_BYTES_DOWNLOADED]);
+            // Convert.ToInt64 throws on a non-numeric value. A record whose blob reference has no
+            // metadata row starts from nothing, with its size unknown.
+            long totalBytesDownloaded = Convert.ToInt64(retrieveBinary.GetValueOrDefault(BinaryConstants.TOTAL_BYTES_DOWNLOADED));
             inputContext.AddOrUpdateDictionary(BinaryConstants.TOTAL_BYTES_DOWNLOADED, totalBytesDownloaded);
 
             BinaryLogger.getSharedInstance.logTrace("[BinaryDataManager setMetadataForDownload] totalBytesDownloaded " + 
                                                     "so far " + totalBytesDownloaded);
 
-            int totalFileSize = Convert.ToInt32(retrieveBinary["fileSize"]);
+            long totalFileSize = Convert.ToInt64(retrieveBinary.GetValueOrDefault("fileSize"));
             // Zero or a negative size is treated as unknown and is not placed in the context. Any
             // earlier TOTAL_FILE_SIZE in the context is then left as it was.
             if(totalFileSize > 0){
@@ -359,6 +365,7 @@ namespace BinaryDataManager.Manager
         /// <param name="blobId">String</param>
         /// <param name="downloadCompleteHandler">onDownloadComplete</param>
         /// <returns>void</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void startDownload(String blobId, onDownloadComplete downloadCompleteHandler){
             try{
                 BinaryLogger.getSharedInstance.logTrace("[BinaryDataManager startDownload] starting download for blobId " + blobId);
@@ -403,6 +410,7 @@ namespace BinaryDataManager.Manager
         /// <param name="blobId">String</param>
         /// <param name="downloadCompleteHandler">onDownloadComplete</param>
         /// <returns>void</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void resumeDownload(String blobId, onDownloadComplete downloadCompleteHandler)
         {
             try
@@ -498,6 +506,7 @@ namespace BinaryDataManager.Manager
         /// <param name="blobId">String</param>
         /// <param name="pauseDownloadHandler">onDownloadPaused</param>
         /// <returns>void</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void pauseDownload(String blobId, onDownloadPaused pauseDownloadHandler){
 
             try{
@@ -509,8 +518,8 @@ namespace BinaryDataManager.Manager
 
                 if (!tasks.ContainsKey(blobId))
                 {
-                    throw new BinaryDataException(BinaryErrorConstants.CODE_BINARY_RECORD_DOES_NOT_EXIST,
-                        $"{BinaryErrorConstants.MSG_NULL_DOWNLOAD_TASK_ID_RECEIVED} for pauseDownload", null);
+                    throw new BinaryDataException(BinaryErrorConstants.CODE_DOWNLOAD_TASK_NOT_CREATED,
+                        $"{BinaryErrorConstants.MSG_DOWNLOAD_TASK_NOT_CREATED} for id {blobId}", blobId);
                 }
 
                 DownloadTask downloadTask = tasks[blobId];
@@ -528,10 +537,10 @@ namespace BinaryDataManager.Manager
                     // handlePauseEvent reads it with the indexer and throws if no entry exists.
                     downloadPauseHandlers.AddOrUpdateDictionary(blobId, pauseDownloadHandler);
                     downloadTask.pause();
-                    // Removing the paused task frees a slot in the in-progress count, but no
-                    // waiting task is started here; the next one starts only after another task
-                    // completes.
+                    // Removing the paused task frees a slot in the in-progress count, which the
+                    // next waiting task takes.
                     inProgressQueue.Remove(downloadTask);
+                    startNextDownloadTask();
                 }
                 else
                 {
@@ -552,6 +561,7 @@ namespace BinaryDataManager.Manager
         /// <param name="blobId">String</param>
         /// <param name="donwloadCancelHandler">onDownloadCancelled</param>
         /// <returns>void</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void stopDownload(String blobId, onDownloadCancelled donwloadCancelHandler){
 
             // TryGetValue is outside the try, so a null blobId throws ArgumentNullException to the
@@ -568,14 +578,17 @@ namespace BinaryDataManager.Manager
                 downloadCancelHandlers.AddOrUpdateDictionary(blobId, donwloadCancelHandler);
 
                 // A task the manager has started stands in the in-progress queue, and may still
-                // read UN_SCHEDULED until its start has run.
-                if(downloadTask.getState == TaskState.UN_SCHEDULED && !inProgressQueue.Contains(downloadTask)){
+                // read UN_SCHEDULED until its start has run. A task that is not running (waiting,
+                // never started, paused or failed) has no download to stop and is cancelled here.
+                if(canTaskBeStarted(downloadTask) && !inProgressQueue.Contains(downloadTask)){
                     scheduledQueue.Remove(downloadTask);
                     downloadTask.unsubscribeForTaskUpdates(this);
+                    handleStopEvent(downloadTask);
                 }
                 else if(downloadTask.getState == TaskState.IN_PROGRESS || inProgressQueue.Contains(downloadTask)){
                     downloadTask.stop();
                     inProgressQueue.Remove(downloadTask);
+                    startNextDownloadTask();
                 }
             }catch(BinaryDataException e){
                 var errorContext = getErrorContextFromException(e);
@@ -617,10 +630,7 @@ namespace BinaryDataManager.Manager
                     BinaryLogger.getSharedInstance.logDebug("Task is paused. Move aside..");
                 } else{
                     BinaryLogger.getSharedInstance.logInfo("InProgress queue has empty slots.. triggering download..");
-                    // This removes the oldest scheduled node, not necessarily the given task. The
-                    // two match when the task was picked by startNextDownloadTask or is the only
-                    // one waiting.
-                    scheduledQueue.RemoveLast();
+                    scheduledQueue.Remove(task);
                     inProgressQueue.AddFirst(task);
                     task.start();
                 }
@@ -631,6 +641,7 @@ namespace BinaryDataManager.Manager
         /// Events come from the tasks this manager subscribed to in executeDownloadTask, and may
         /// arrive on the task's own thread.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void taskEventReceived(TaskEvent Event){
 
             var task = (DownloadTask)Event.getEventSourceTask();
@@ -801,9 +812,8 @@ namespace BinaryDataManager.Manager
 
             long size = 0;
             if(task.OutputContext.ContainsKey(BinaryConstants.TOTAL_FILE_SIZE)){
-                // The size is stored as a boxed int, so unboxing it as long directly would throw;
-                // it is read as int and widened.
-                size = (int)task.OutputContext[BinaryConstants.TOTAL_FILE_SIZE];
+                // The size is stored as a boxed long.
+                size = (long)task.OutputContext[BinaryConstants.TOTAL_FILE_SIZE];
             }
 
             // update inputContext with localPath, size

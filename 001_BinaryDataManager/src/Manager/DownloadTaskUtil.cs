@@ -182,10 +182,9 @@ namespace BinaryDataManager.Manager
             }
             else
             {
-                // If the metadata row is missing, binaryMeta has no "state" key and this indexer
-                // throws KeyNotFoundException instead of the intended exception.
+                // A missing metadata row has no state, which the message then leaves empty.
                 throw new BinaryDataException(BinaryErrorConstants.CODE_INVALID_STATE_FOR_BINARY_OPERATION,string.Format("{0} {1}",BinaryErrorConstants.MSG_INVALID_STATE_FOR_BINARY_OPERATION
-                    ,binaryMeta["state"]),blobRef.ToString());
+                    ,binaryMeta.GetValueOrDefault("state")),blobRef.ToString());
             }
 
             return filePath;
@@ -242,12 +241,9 @@ namespace BinaryDataManager.Manager
                     // is handed back as usable.
                     int state = getBinaryState(sqlite, whereClause);
 
-                    // states is indexed before the -1 check, so a dangling reference fails here
-                    // instead of passing the check below.
-                    BinaryLogger.getSharedInstance.logDebug("[DownloadTaskUtil checkAndCreateDownloadTask] state for binary record is " + BinaryConstants.states[state]);
-
                     if (state != -1)
                     {
+                        BinaryLogger.getSharedInstance.logDebug("[DownloadTaskUtil checkAndCreateDownloadTask] state for binary record is " + BinaryConstants.states[state]);
                         // A task cannot be created while the file is already present or a download
                         // is under way; the other states allow it.
                         if (state == BinaryConstants.FILE_AVAILABLE || state == BinaryConstants.DOWNLOAD_STARTED)

@@ -6,10 +6,10 @@ namespace BinaryDataManager.Util
     public class Chunk
     {
         private byte[] chunkBuffer;
-        private int offset;
-        private int endByte;
+        private long offset;
+        private long endByte;
 
-        public Chunk(byte[] chunkBuffer, int offset, int endByte)
+        public Chunk(byte[] chunkBuffer, long offset, long endByte)
         {
             this.chunkBuffer = chunkBuffer;
             this.offset = offset;
@@ -18,8 +18,8 @@ namespace BinaryDataManager.Util
 
         public byte[] getChunkBuffer() => chunkBuffer;
 
-        public int getOffset() => offset;
+        public long getOffset() => offset;
 
-        public int getEndByte() => endByte;
+        public long getEndByte() => endByte;
     }
 }
