@@ -99,8 +99,10 @@ namespace Tests
             {
                 LoggerConfig warnConfig = config(LogLevel.WARN, 2);
                 warnConfig.BytesLimit = 50;
+                warnConfig.StatementsLimit = 0;
                 LordevelNativeFacade logger = new LordevelNativeFacade("app", warnConfig);
                 console.WaitFor("[Error Code:107][INVALID BYTES LIMIT][Value 50 Not Supported]");
+                console.WaitFor("[Error Code:108][INVALID STATEMENTS LIMIT][Value 0 Not Supported]");
                 LordevelNativeFacade.activatePersistors(8);
                 console.WaitFor("Activation code passed is not a valid one");
                 logger.logWarning("");
@@ -123,8 +125,9 @@ namespace Tests
             LordevelNativeFacade.deactivatePersistors(7);
             using (LocalFolder local = new LocalFolder())
             {
-                string oldest = Path.Combine(local.Path, "IxsaRix", "LordevelLogs01-01-26 00.00.00.0000000.log");
-                string earlier = Path.Combine(local.Path, "IxsaRix", "LordevelLogs01-01-26 00.00.00.0000001.log");
+                // Names start with the day, so the older file's name sorts after the newer one's.
+                string oldest = Path.Combine(local.Path, "IxsaRix", "LordevelLogs31-12-25 23.59.59.9999999.log");
+                string earlier = Path.Combine(local.Path, "IxsaRix", "LordevelLogs01-01-26 00.00.00.0000000.log");
                 Directory.CreateDirectory(Path.GetDirectoryName(oldest));
                 File.WriteAllText(oldest, "oldest line\n");
                 File.WriteAllText(earlier, "earlier line\n");
@@ -171,10 +174,12 @@ namespace Tests
                     { "persistors", new List<object>
                         {
                             new Dictionary<object, object> { { "type", 1 }, { "properties", new Dictionary<object, object> { { "maxFileSize", 1024 }, { "maxNumberOfLogFiles", 2 } } } },
-                            new Dictionary<object, object> { { "type", 4 }, { "properties", new Dictionary<object, object> { { "URL", server.BaseUrl + "logs" } } } }
+                            new Dictionary<object, object> { { "type", 4 }, { "properties", new Dictionary<object, object> { { "URL", server.BaseUrl + "logs" } } } },
+                            new Dictionary<object, object> { { "type", null } }
                         }
                     }
                 });
+                console.WaitFor("Exception in setting persistor config: INAVLID_PERSISTER_TYPE");
                 Wait.Until(() => logFiles(local.Path).Length > 0, "the rotator to open a file in the local folder");
                 LordevelJSFacade logger = new LordevelJSFacade("js");
 

@@ -26,6 +26,11 @@ namespace IxsaRix.Ilogfilelistener
         /// </summary>
         int sizeOfAllStatements = 0;
         List<LogStatement> logStatements = new List<LogStatement>();
+        /// <summary>
+        /// Guards the batch and its counters; a lock object of its own, since the batch list is
+        /// replaced at each flush.
+        /// </summary>
+        private readonly object statementsLock = new object();
        private List<ILogAccumulatorListener> listeners = new List<ILogAccumulatorListener>();
 
         internal LogAccumulator(LoggerConfig config)
@@ -41,10 +46,13 @@ namespace IxsaRix.Ilogfilelistener
             try
             {
                 // The first listener that throws stops the loop, so later listeners miss this
-                // statement.
-                foreach (ILogAccumulatorListener listener in listeners)
+                // statement. The lock keeps subscriptions from changing the list meanwhile.
+                lock (listeners)
                 {
-                    listener.RecievedStatement(statement);
+                    foreach (ILogAccumulatorListener listener in listeners)
+                    {
+                        listener.RecievedStatement(statement);
+                    }
                 }
             }catch (Exception le)
             {
@@ -91,7 +99,10 @@ namespace IxsaRix.Ilogfilelistener
 
         internal void UnsubscribeAll()
         {
-            listeners.Clear();
+            lock (listeners)
+            {
+                listeners.Clear();
+            }
         }
 
         internal void UpdateConfig(LoggerConfig config)
@@ -115,15 +126,13 @@ namespace IxsaRix.Ilogfilelistener
         {
             // This lock is re-entered from Accumulate, which already holds it. Monitor locks are
             // reentrant, so this does not deadlock.
-            lock (logStatements)
+            lock (statementsLock)
             {
                 if (logStatements.Count == 0)
                 {
                     return;
                 }
                 // The batch is raised before the reset so listeners see the full batch.
-                // ResetAccumulatedState replaces the list object, so the locks taken later use a
-                // different object than the one locked here.
                 RaiseFlushEvent(logStatements);
                 ResetAccumulatedState();
             }
@@ -131,20 +140,23 @@ namespace IxsaRix.Ilogfilelistener
 
         private void RaiseFlushEvent(List<LogStatement> context)
         {
-            try
+            lock (listeners)
             {
                 foreach (ILogAccumulatorListener listener in listeners)
                 {
-                    // Each listener gets its own copy, so one listener changing the list does not
-                    // affect the others.
-                    listener.FlushEventReceived(new List<LogStatement>(context));
+                    try
+                    {
+                        // Each listener gets its own copy, so one listener changing the list does
+                        // not affect the others.
+                        listener.FlushEventReceived(new List<LogStatement>(context));
+                    }catch (Exception le)
+                    {
+                        // An exception from one listener is handled here, so the other listeners
+                        // still get the batch and the reset still happens.
+                        LoggerUtils.handleException(new LoggerException(LoggerExceptionCodes.PERSIST_ERROR,
+                            "Exception in persisting in accumulator: " + le.Message));
+                    }
                 }
-            }catch (Exception le)
-            {
-                // An exception from one listener is handled here, so the reset still happens and
-                // the batch is discarded rather than retried.
-                LoggerUtils.handleException(new LoggerException(LoggerExceptionCodes.PERSIST_ERROR,
-                    "Exception in persisting in accumulator: " + le.Message));
             }
         }
 
@@ -156,7 +168,7 @@ namespace IxsaRix.Ilogfilelistener
         /// </summary>
         private void Accumulate(LogStatement statement)
         {
-            lock (logStatements)
+            lock (statementsLock)
             {
                 logStatements.Add(statement);
                 numberOfStatements++;

@@ -26,25 +26,31 @@ namespace IxsaRix.LogPersisters
 
         internal FileLogPersister() : base()
         {
-            logRotator = new LogRotator(getMaxNumberOfLogFiles(), getMaxFileSize());
+            lock (logRotatorLock)
+            {
+                logRotator = new LogRotator(getMaxNumberOfLogFiles(), getMaxFileSize());
+            }
         }
 
         /// <summary>
         /// Runs on a background task and returns without waiting, so the new limits apply to writes
         /// only after the task finishes. The first config is stored; later ones are merged into it
-        /// through UpdateConfig.
+        /// through UpdateConfig, under the lock, so no update is lost or read half done.
         /// </summary>
         internal static void updateConfig(IPersistor newPersistorConfig, FileLogPersister fileLogPersistor)
         {
             Task UpdateConfigTask = System.Threading.Tasks.Task.Run(() =>
             {
-                if (properties == null)
+                lock (logRotatorLock)
                 {
-                    properties = newPersistorConfig;
-                }
-                else
-                {
-                    properties.UpdateConfig(newPersistorConfig);
+                    if (properties == null)
+                    {
+                        properties = newPersistorConfig;
+                    }
+                    else
+                    {
+                        properties.UpdateConfig(newPersistorConfig);
+                    }
                 }
                 if (fileLogPersistor != null)
                 {
@@ -89,6 +95,11 @@ namespace IxsaRix.LogPersisters
                     // The IO error is wrapped with shouldExit false, so a failed line is reported
                     // and the following statements are still tried.
                     throw new LogPersistException(new LoggerException(LoggerExceptionCodes.FILE_LOG_PERSISTER_IO_EXCEPTION, le.Message, le), false);
+                }
+                catch (IOException ioe)
+                {
+                    // A failed write or flush is reported the same way.
+                    throw new LogPersistException(new LoggerException(LoggerExceptionCodes.FILE_LOG_PERSISTER_IO_EXCEPTION, ioe.Message, ioe), false);
                 }
             }
         }

@@ -33,9 +33,8 @@ namespace IxsaRix.LogUtils
                     break;
                 case TimeZonePreferences.LocalTime:
                     date = date.ToLocalTime();
-                    // DaylightName is used for local time even when daylight saving is not in
-                    // effect.
-                    timeZone = timeZone + TimeZoneInfo.Local.DaylightName;
+                    // The daylight name only while daylight saving is in effect.
+                    timeZone = timeZone + (TimeZoneInfo.Local.IsDaylightSavingTime(date) ? TimeZoneInfo.Local.DaylightName : TimeZoneInfo.Local.StandardName);
                     break;
                 default:
                     // Any other preference stops formatting with an exception rather than falling

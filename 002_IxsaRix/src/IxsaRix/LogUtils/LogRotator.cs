@@ -58,9 +58,9 @@ namespace IxsaRix.LogUtils
             if (tempList.Count > 0)
             {
                 StorageFile[] logfileArray = tempList.ToArray();
-                // Names embed the time as dd-MM-yy, so this ordering reflects age only within the
-                // same day and month.
-                Array.Sort(logfileArray, (arg0, arg1) => arg0.DisplayName.CompareTo(arg1.DisplayName.ToLower()));
+                // Names embed the time day first (dd-MM-yy HH.mm.ss...), so they are ordered by age
+                // on the year, month and day, then on the rest.
+                Array.Sort(logfileArray, (arg0, arg1) => String.CompareOrdinal(getAgeKey(arg0), getAgeKey(arg1)));
                 foreach (StorageFile file in logfileArray)
                 {
                     {
@@ -92,6 +92,15 @@ namespace IxsaRix.LogUtils
                 logfilesGeneratedTillNow.RemoveLast();
             }
             lastLogFileWriter = getFileWriter();
+        }
+
+        /// <summary>
+        /// The time in a log file's name with its date turned to yy-MM-dd.
+        /// </summary>
+        private String getAgeKey(StorageFile file)
+        {
+            String time = file.DisplayName.Substring(logFileNamePrefix.Length);
+            return time.Length < 8 ? time : time.Substring(6, 2) + time.Substring(3, 2) + time.Substring(0, 2) + time.Substring(8);
         }
 
         private StorageFile getNewLogFile()

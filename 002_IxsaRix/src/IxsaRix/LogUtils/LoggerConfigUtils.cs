@@ -19,8 +19,8 @@ namespace IxsaRix.LogUtils
         }
 
         /// <summary>
-        /// A limit below 1 is cleared to null, meaning no limit, and the error is logged rather
-        /// than thrown.
+        /// A limit below 1 is cleared to null, meaning no limit, and the error is logged with the
+        /// refused value rather than thrown.
         /// </summary>
         private static void checkStatementsCount(LoggerConfig accumulatorConfig)
         {
@@ -28,10 +28,9 @@ namespace IxsaRix.LogUtils
             {
                 if (accumulatorConfig.StatementsLimit != null && accumulatorConfig.StatementsLimit < 1)
                 {
+                    int? refusedStatementsLimit = accumulatorConfig.StatementsLimit;
                     accumulatorConfig.StatementsLimit = null;
-                    // StatementsLimit was already set to null, so the message shows an empty
-                    // value.
-                    LoggerUtils.throwLoggerException(LoggerExceptionCodes.INVALID_STATEMENTSCOUNT_VALUE, "Value " + accumulatorConfig.StatementsLimit + " Not Supported");
+                    LoggerUtils.throwLoggerException(LoggerExceptionCodes.INVALID_STATEMENTSCOUNT_VALUE, "Value " + refusedStatementsLimit + " Not Supported");
                 }
             }
             catch (LoggerException e)

@@ -28,7 +28,7 @@ namespace IxsaRix.LogUtils
                 logArguments[0] = e.getMessage(true);
                 errorCallback.ToString();
             }catch(Exception exception){
-                log("IxsaRix", exception.InnerException.ToString());
+                log("IxsaRix", (exception.InnerException ?? exception).ToString());
             }
         }
 
@@ -68,7 +68,7 @@ namespace IxsaRix.LogUtils
         internal static void handleInterruptedException(Exception e)
         {
 
-            LoggerUtils.handleException(new LoggerException(LoggerExceptionCodes.THREAD_INTERRUPTED_EXCEPTION, e.InnerException.ToString()));
+            LoggerUtils.handleException(new LoggerException(LoggerExceptionCodes.THREAD_INTERRUPTED_EXCEPTION, (e.InnerException ?? e).ToString()));
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace IxsaRix.NetworkPersistor
         private static NetworkService instance;
 
         /// <summary>
-        /// One HttpClient is shared, so its default headers are shared by every concurrent send.
+        /// One HttpClient is shared; each send carries its own headers.
         /// </summary>
         private static HttpClient httpClient = new HttpClient();
 
@@ -41,11 +41,11 @@ namespace IxsaRix.NetworkPersistor
             {
                 try
                 {
-                    // The header is reset on every call so the current ClaimsToken is always the
-                    // one sent.
-                    httpClient.DefaultRequestHeaders.Clear();
-                    httpClient.DefaultRequestHeaders.Add("X-Lordevel-Authorization", NetworkPersistorUtils.ClaimsToken);
-                    httpResponse = await httpClient.PostAsync(NetworkPersistorUtils.URL, new StringContent(payload));
+                    // The header is set on this request, so the current ClaimsToken is always the
+                    // one sent and concurrent sends do not touch each other's headers.
+                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, NetworkPersistorUtils.URL) { Content = new StringContent(payload) };
+                    request.Headers.Add("X-Lordevel-Authorization", NetworkPersistorUtils.ClaimsToken);
+                    httpResponse = await httpClient.SendAsync(request);
 
                     httpResponse.EnsureSuccessStatusCode();
                     LoggerUtils.log("Network Logger: Request sent Successfully");

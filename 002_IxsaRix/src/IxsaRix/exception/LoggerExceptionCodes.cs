@@ -66,7 +66,9 @@ namespace IxsaRix.exception
         /// </summary>
         public static void initialize()
         {
-            exceptionsMap = new Dictionary<int, string>();
+            // Filled under a local of the field's name and published whole below, so a reader
+            // never sees a half-filled map.
+            Dictionary<int, string> exceptionsMap = new Dictionary<int, string>();
             exceptionsMap.Add(KEY_NOTFOUND,"Key Not Found");
             exceptionsMap.Add(KEY_VALUE_TYPE_MISMATCH, "Key Value Type Mismatch");
             exceptionsMap.Add(LOGGER_ENGINE_NOT_INITIALIZED, "LOGGER_ENGINE_NOT_INITIALIZED");
@@ -99,11 +101,12 @@ namespace IxsaRix.exception
             exceptionsMap.Add(FILE_LOG_PERSISTER_FILE_PATH_EXCEPTION, "FILE_LOG_PERSISTER_FILE_PATH_EXCEPTION");
             exceptionsMap.Add(FILE_LOG_PERSISTER_WRITER_CLOSE_EXCEPTION, "FILE_LOG_PERSISTER_WRITER_CLOSE_EXCEPTION");
             exceptionsMap.Add(PERSISTER_IS_DISPOSED, "PERSISTER_IS_DISPOSED");
+            LoggerExceptionCodes.exceptionsMap = exceptionsMap;
         }
 
         /// <summary>
         /// The lazy initialization is not synchronized, so two threads calling at the same time can
-        /// each build the map.
+        /// each build the map; each sees a whole one.
         /// </summary>
         public static string getString(int code)
         {

@@ -212,10 +212,10 @@ namespace Logger.Core
             }
 
             
-            // A type that won't parse is logged and stays at -1. That matches no case and reaches
-            // the unsupported-type report below.
+            // A type that won't parse, or is null, is logged and stays at -1. That matches no case
+            // and reaches the unsupported-type report below.
             int type = -1;
-            if (!int.TryParse(persistorConfig["type"].ToString(), out type))
+            if (!int.TryParse(persistorConfig["type"]?.ToString(), out type))
             {
                 LoggerUtils.log("Type does not exist. Invalid persistor config");
             }

@@ -19,7 +19,7 @@ namespace Logger.LogPersisters
         /// </summary>
         protected static NetworkPersistorConfig properties;
 
-        private bool failedLogsAvailable;
+        private volatile bool failedLogsAvailable;
 
         private iNetworkService networkService;
 
@@ -123,8 +123,9 @@ namespace Logger.LogPersisters
             {
                 if (failedLogsAvailable)
                 {
-                    populateFailedLogsIntoQueue();
+                    // Cleared before the drain, so a resend that fails meanwhile sets it again.
                     failedLogsAvailable = false;
+                    populateFailedLogsIntoQueue();
                 }
             }
             else
