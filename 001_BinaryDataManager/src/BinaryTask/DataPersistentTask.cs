@@ -37,7 +37,6 @@ namespace BinaryDataManager.BinaryTask
         public override void execute()
         {
             unpackInputContext();
-            fileHandler = new FileHandler(filePath);
         }
         private void unpackInputContext()
         {
@@ -45,6 +44,8 @@ namespace BinaryDataManager.BinaryTask
             Dictionary<String, Object> input = new Dictionary<String, object>(InputContext);
             blobId = (string)input[BinaryConstants.BLOB_ID];
             filePath = (string)input[BinaryConstants.FILE_PATH];
+            // The writer is started only once it has a file to write to.
+            fileHandler = new FileHandler(filePath);
             DataPersister();
         }
 
