@@ -340,9 +340,7 @@ namespace BinaryDataManager.BinaryTask
                             "[NetworkTask - onHttpResponse] - File Download Complete with status code 200!!");
                         setState(TaskState.COMPLETED);
                     }
-                    // A 200 reply ends the loop; the 206 path keeps the client for the next range
-                    // request, and execute disposes it once the loop has ended.
-                    httpClient.Dispose();
+                    // A 200 reply ends the loop; execute disposes the client once the loop has ended.
                     break;
 
                 case 206:

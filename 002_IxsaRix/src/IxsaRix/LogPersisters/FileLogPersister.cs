@@ -90,16 +90,12 @@ namespace IxsaRix.LogPersisters
                     writer.Flush();
                     logRotator.rotateLogFile();
                 }
-                catch (LoggerException le)
+                catch (Exception le) when (le is LoggerException || le is IOException)
                 {
-                    // The IO error is wrapped with shouldExit false, so a failed line is reported
-                    // and the following statements are still tried.
+                    // The IO error, from the rotator or from a failed write or flush, is wrapped with
+                    // shouldExit false, so a failed line is reported and the following statements
+                    // are still tried.
                     throw new LogPersistException(new LoggerException(LoggerExceptionCodes.FILE_LOG_PERSISTER_IO_EXCEPTION, le.Message, le), false);
-                }
-                catch (IOException ioe)
-                {
-                    // A failed write or flush is reported the same way.
-                    throw new LogPersistException(new LoggerException(LoggerExceptionCodes.FILE_LOG_PERSISTER_IO_EXCEPTION, ioe.Message, ioe), false);
                 }
             }
         }
