@@ -1,7 +1,6 @@
 using System;
 using IxsaRix.Constants;
 using IxsaRix.exception;
-using IxsaRix.ILogGileListnr;
 using IxsaRix.logger;
 using IxsaRix.LogPersisters;
 using IxsaRix.Logstmt;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxsaRix.Constants;
 using IxsaRix.Logstmt;
-using IxsaRix.ILogGileListnr;
+using IxsaRix.Ilogfilelistener;
 using IxsaRix.logger;
 using IxsaRix.LogUtils;
 using Logger.UserHelperClasses;

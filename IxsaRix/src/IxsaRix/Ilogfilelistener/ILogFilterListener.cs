@@ -1,6 +1,6 @@
 using IxsaRix.Logstmt;
 
-namespace IxsaRix.ILogGileListnr
+namespace IxsaRix.Ilogfilelistener
 {
     /// <summary>
     /// <para>Interface to handle filter events</para>
