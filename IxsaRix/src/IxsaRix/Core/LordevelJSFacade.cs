@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using IxsaRix.Constants;
 using IxsaRix.Core;
 using IxsaRix.LogUtils;
 using Logger.Core;
@@ -14,9 +15,9 @@ namespace IxsaRix.Core
     public class LordevelJSFacade
     {
         /// <summary>
-        /// The starting value is 0x3F, which is NONE, and it is kept in step by LogFilter.
+        /// The starting value is NONE, and it is kept in step by LogFilter.
         /// </summary>
-        public static int logLevel = 0x3F;
+        public static int logLevel = (int)Loglevel.LogLevel.NONE;
         private string _loggerName;
 
         public LordevelJSFacade()

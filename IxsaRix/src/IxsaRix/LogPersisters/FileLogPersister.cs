@@ -1,5 +1,6 @@
 using IxsaRix.LogUtils;
 using IxsaRix.Logstmt;
+using IxsaRix.Constants;
 using IxsaRix.exception;
 using IxsaRix.logger;
 using IxsaRix.persist;
@@ -129,7 +130,7 @@ namespace IxsaRix.LogPersisters
             
             if (props == null || !(props.MaxFileSize.HasValue))
             {
-                return 10240;
+                return LoggerConstants.DEFAULT_LOGFILE_SIZE_BYTES;
             }
             else
             {

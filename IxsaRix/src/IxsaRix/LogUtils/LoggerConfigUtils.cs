@@ -1,3 +1,4 @@
+using IxsaRix.Constants;
 using IxsaRix.exception;
 using IxsaRix.LogUtils;
 using IxsaRix.logger;
@@ -26,7 +27,7 @@ namespace IxsaRix.LogUtils
         {
             try
             {
-                if (accumulatorConfig.StatementsLimit != null && accumulatorConfig.StatementsLimit < 1)
+                if (accumulatorConfig.StatementsLimit != null && accumulatorConfig.StatementsLimit < LoggerConstants.MIN_LOG_ACCUMULATOR_STATEMENTS)
                 {
                     int? refusedStatementsLimit = accumulatorConfig.StatementsLimit;
                     accumulatorConfig.StatementsLimit = null;
@@ -47,7 +48,7 @@ namespace IxsaRix.LogUtils
         {
             try
             {
-                if (accumulatorConfig.BytesLimit != null && accumulatorConfig.BytesLimit < 100)
+                if (accumulatorConfig.BytesLimit != null && accumulatorConfig.BytesLimit < LoggerConstants.MIN_LOG_ACCUMULATOR_BYTESLIMIT)
                 {
                     int? refusedBytesLimit = accumulatorConfig.BytesLimit;
                     accumulatorConfig.BytesLimit = null;

@@ -229,11 +229,11 @@ namespace Logger.Core
                 {
                     // Code 2 matches ConsolePersistorConfig, and no config object is returned for
                     // it.
-                    case 2:
+                    case LoggerConstants.CONSOLE_LOG_PERSISTOR:
                         return null;
-                    case 1:
+                    case LoggerConstants.FILE_LOG_PERSISTOR:
                         return GetFilePersistorConfig(persistorConfig);
-                    case 4:
+                    case LoggerConstants.NETWORK_LOG_PERSISTOR:
                         return GetNetworkPersistor(persistorConfig);
                 }
             }

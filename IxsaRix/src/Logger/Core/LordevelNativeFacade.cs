@@ -7,6 +7,7 @@ using Logger.LogUtils;
 using Logger.UserHelperClasses;
 using System.IO;
 using System.Runtime.CompilerServices;
+using IxsaRix.Constants;
 using static IxsaRix.Constants.Loglevel;
 using IxsaRix.Core;
 
@@ -141,9 +142,9 @@ namespace Logger.Core
 				bool flag = logLevel.Equals("OFF");
 				if (flag)
 				{
-					// Persistor type 4 is switched off together with the level for "OFF", and
+					// The network persistor is switched off together with the level for "OFF", and
 					// switched on for any other level.
-					LordevelNativeFacade.deactivatePersistors(4);
+					LordevelNativeFacade.deactivatePersistors(LoggerConstants.NETWORK_LOG_PERSISTOR);
 					LordevelNativeFacade.setLogLevel(LogLevel.NONE);
 				}
 				else
@@ -158,7 +159,7 @@ namespace Logger.Core
 					{
 						LordevelNativeFacade.setLogLevel((LogLevel)num);
 					}
-					LordevelNativeFacade.activatePersistors(4);
+					LordevelNativeFacade.activatePersistors(LoggerConstants.NETWORK_LOG_PERSISTOR);
 				}
 			}
 			catch (Exception ex)

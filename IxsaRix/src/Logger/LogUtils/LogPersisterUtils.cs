@@ -16,10 +16,10 @@ namespace Logger.LogUtils
 		{
 			switch (persister.Type)
 			{
-				case 1:
+				case LoggerConstants.FILE_LOG_PERSISTOR:
 					validateFileConfig(persister as FilePersistorConfig);
 					break;
-                case 4:
+                case LoggerConstants.NETWORK_LOG_PERSISTOR:
                     validateNetworkConfig(persister as NetworkPersistorConfig);
                     break;
             }
@@ -47,7 +47,7 @@ namespace Logger.LogUtils
 		{
 			if (fileConfig.MaxFileSize != null)
 			{
-				if (fileConfig.MaxFileSize < 1024)
+				if (fileConfig.MaxFileSize < LoggerConstants.MIN_LOGFILE_SIZE_BYTES)
 				{
 					LoggerUtils.handleException(new LoggerException(IxsaRix.exception.LoggerExceptionCodes.INVALID_MAX_LOGFILE_SIZE, "Invalid value: " + fileConfig.MaxFileSize));
 					fileConfig.MaxFileSize = null;
@@ -55,7 +55,7 @@ namespace Logger.LogUtils
 			}
 			if (fileConfig.MaxNumberOfLogFiles != null)
 			{
-				if (fileConfig.MaxNumberOfLogFiles < 1)
+				if (fileConfig.MaxNumberOfLogFiles < LoggerConstants.MIN_NUMBER_LOGFILES)
 				{
 					LoggerUtils.handleException(new LoggerException(IxsaRix.exception.LoggerExceptionCodes.INVALID_MAX_LOGFILES, "Invalid value: " + fileConfig.MaxNumberOfLogFiles));
 					fileConfig.MaxNumberOfLogFiles = null;

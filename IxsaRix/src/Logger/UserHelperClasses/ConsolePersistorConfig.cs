@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using IxsaRix.Constants;
 
 namespace Logger.UserHelperClasses
 {
@@ -12,7 +13,7 @@ namespace Logger.UserHelperClasses
 
         public Dictionary<string, object> properties => _properties;
 
-        public int Type => 2;
+        public int Type => LoggerConstants.CONSOLE_LOG_PERSISTOR;
 
         public void UpdateConfig(IPersistor newConfig) { }
 

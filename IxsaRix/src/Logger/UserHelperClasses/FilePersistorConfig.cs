@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using IxsaRix.Constants;
 using Logger.LogUtils;
 
 namespace Logger.UserHelperClasses
@@ -9,7 +10,7 @@ namespace Logger.UserHelperClasses
         Dictionary<String, Object> _properties = new Dictionary<string, object>();
         public Dictionary<string, object> properties => _properties;
 
-        public int Type => 1;
+        public int Type => LoggerConstants.FILE_LOG_PERSISTOR;
 
         /// <summary>
         /// Merges keys from newConfig. Matching keys are overwritten and other existing keys are

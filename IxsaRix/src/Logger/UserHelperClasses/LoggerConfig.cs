@@ -17,8 +17,8 @@ namespace Logger.UserHelperClasses
         /// Level, time format, zone and activated list start unset.
         /// </summary>
         private bool _OverrideConfig = true;
-        private Nullable<int> bytesLimit = 5 * 1024;
-        private Nullable<int> statementsLimit = 20;
+        private Nullable<int> bytesLimit = LoggerConstants.DEFAULT_BYTES_LIMIT;
+        private Nullable<int> statementsLimit = LoggerConstants.DEFAULT_STATEMENTS_LIMIT;
         private Nullable<IxsaRix.Constants.Loglevel.LogLevel> logLevel;
         private String timeFormat;
         private TimeZonePreferences? timeZone = null;

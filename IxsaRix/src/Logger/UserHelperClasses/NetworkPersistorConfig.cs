@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using IxsaRix.Constants;
 using Logger.LogUtils;
 
 namespace Logger.UserHelperClasses
@@ -11,7 +12,7 @@ namespace Logger.UserHelperClasses
     public class NetworkPersistorConfig : IPersistor
     {
         Dictionary<String, Object> _properties = new Dictionary<string, object>();
-        public int Type => 4;
+        public int Type => LoggerConstants.NETWORK_LOG_PERSISTOR;
 
         public Dictionary<string, object> properties => _properties;
 
