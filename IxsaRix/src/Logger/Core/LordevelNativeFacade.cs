@@ -51,8 +51,7 @@ namespace Logger.Core
 				if (config != null)
 				{
 					IxsaRixCore.setConfig(config);
-					bool flag = config.PersistorList != null;
-					if (flag)
+					if (config.PersistorList != null)
 					{
 						foreach (IPersistor persisterConfig in config.PersistorList)
 						{
@@ -136,11 +135,10 @@ namespace Logger.Core
 			logLevel = logLevel.ToUpper();
 			// Read before the try; getLogLevel already catches its own errors and yields 0 on
 			// failure.
-			int logLevel2 = LordevelNativeFacade.getLogLevel();
+			int currentLogLevel = LordevelNativeFacade.getLogLevel();
 			try
 			{
-				bool flag = logLevel.Equals("OFF");
-				if (flag)
+				if (logLevel.Equals("OFF"))
 				{
 					// The network persistor is switched off together with the level for "OFF", and
 					// switched on for any other level.
@@ -151,13 +149,12 @@ namespace Logger.Core
 				{
 					// An unknown name makes Enum.Parse throw, so neither the level nor the
 					// persistor changes.
-					int num = (int)Enum.Parse(typeof(LogLevel), logLevel);
+					LogLevel newLogLevel = (LogLevel)Enum.Parse(typeof(LogLevel), logLevel);
 					// The level is only reset when it differs, which avoids a redundant set and
 					// its log line.
-					bool flag2 = logLevel2 != num;
-					if (flag2)
+					if (currentLogLevel != (int)newLogLevel)
 					{
-						LordevelNativeFacade.setLogLevel((LogLevel)num);
+						LordevelNativeFacade.setLogLevel(newLogLevel);
 					}
 					LordevelNativeFacade.activatePersistors(LoggerConstants.NETWORK_LOG_PERSISTOR);
 				}
@@ -268,28 +265,25 @@ namespace Logger.Core
 			// The class name is taken from the stack trace, where index 4 is expected to be the
 			// caller's frame when it is called through the public log methods; adding or removing
 			// a wrapper layer shifts that index.
-			string[] array = Environment.StackTrace.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-			bool flag = array.Length > 4;
-			if (flag)
+			string[] frames = Environment.StackTrace.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+			if (frames.Length > 4)
 			{
 				// A frame such as "at Ns.Cls.Method() in C:\\a.cs:line 10" splits into
 				// "Ns.Cls.Method()", the path and " 10"; the text before the last dot, "Ns.Cls",
 				// becomes the class name.
-				string[] array2 = array[4].Split(new string[]
+				string[] frameParts = frames[4].Split(new string[]
 				{
 					"at ",
 					" in ",
 					":line"
 				}, StringSplitOptions.RemoveEmptyEntries);
 				// With too few frames or a frame without a dot, className is simply left out.
-				bool flag2 = array2.Length > 1;
-				if (flag2)
+				if (frameParts.Length > 1)
 				{
-					int num = array2[1].LastIndexOf('.');
-					bool flag3 = num != -1;
-					if (flag3)
+					int lastDot = frameParts[1].LastIndexOf('.');
+					if (lastDot != -1)
 					{
-						DictionaryUtils.AddOrUpdateDictionary(dictionary, "className", array2[1].Substring(0, num));
+						DictionaryUtils.AddOrUpdateDictionary(dictionary, "className", frameParts[1].Substring(0, lastDot));
 					}
 				}
 			}
