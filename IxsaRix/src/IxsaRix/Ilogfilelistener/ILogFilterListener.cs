@@ -9,14 +9,14 @@ namespace IxsaRix.Ilogfilelistener
     interface ILogFilterListener
     {
         /// <summary>
-        /// Method to process the log statements those passed filter
+        /// Method to process the log statements the filter dropped
         /// @since 8.3.0.1
         /// </summary>
         /// <param name="statement">Filtered Log Statements</param>
         void FilteredStatement(LogStatement statement);
 
         /// <summary>
-        /// Method to process the log statements those failed filter
+        /// Method to process the log statements those passed filter
         /// @since 8.3.0.1
         /// </summary>
         /// <param name="statement">Unfiltered Log Statements</param>

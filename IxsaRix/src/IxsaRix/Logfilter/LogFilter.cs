@@ -119,9 +119,8 @@ namespace IxsaRix.Logfilter
         internal void ProccessLogStatement(LogStatement statement)
         {
            // A true result means the statement passes and goes to UnfilteredStatement; a false
-           // result means it is dropped and goes to FilteredStatement. The names run the opposite
-           // way to what they suggest.
-           if(shouldFilter(statement))
+           // result means it is filtered out and goes to FilteredStatement.
+           if(shouldProcess(statement))
             {
                 foreach (ILogFilterListener filterListener in filterlisteners)
                 {
@@ -142,7 +141,7 @@ namespace IxsaRix.Logfilter
         /// <param name="statement">log statement</param>
         /// <returns> boolean true=should process</returns>
         /// @since 8.3.0.1
-        bool ShouldFilterStatement(LogStatement statement)
+        bool ShouldProcessStatement(LogStatement statement)
         {
             // Null statements and statements with null text are always dropped, which keeps the
             // accumulator from reading Length on null.
@@ -178,12 +177,12 @@ namespace IxsaRix.Logfilter
         /// Check and ignore Logstmt if Logstmt loglevel is greater than LoggerFilter loglevel
         /// </summary>
         /// <param name="statement">LogStatement</param>
-        bool shouldFilter(LogStatement statement)
+        bool shouldProcess(LogStatement statement)
         {
             try
             {
 
-                return ShouldFilterStatement(statement);
+                return ShouldProcessStatement(statement);
             }
             catch (Exception e)
             {
