@@ -40,7 +40,7 @@ namespace IxsaRix.LogPersisters
         /// </summary>
         internal static void updateConfig(IPersistor newPersistorConfig, FileLogPersister fileLogPersistor)
         {
-            Task UpdateConfigTask = System.Threading.Tasks.Task.Run(() =>
+            Task.Run(() =>
             {
                 lock (logRotatorLock)
                 {

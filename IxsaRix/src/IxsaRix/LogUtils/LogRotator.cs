@@ -41,16 +41,15 @@ namespace IxsaRix.LogUtils
             logfilesGeneratedTillNow = new LinkedList<StorageFile>();
             queueSize = maxNumberOfLogFiles;
             maxFileSize = maxLogFileSize;
-            StorageFolder tempLocalFolder = Windows.Storage.ApplicationData.Current.LocalFolder;
             // Async storage calls are blocked on with .Result; calling this from the UI thread can
             // deadlock.
-            localFolder = tempLocalFolder.CreateFolderAsync(getLogDumpLocation(), Windows.Storage.CreationCollisionOption.OpenIfExists).AsTask().Result;
+            localFolder = Windows.Storage.ApplicationData.Current.LocalFolder.CreateFolderAsync(getLogDumpLocation(), Windows.Storage.CreationCollisionOption.OpenIfExists).AsTask().Result;
             List<StorageFile> tempList = new List<StorageFile>();
             var fileList = localFolder.GetFilesAsync().AsTask().Result;
             foreach (StorageFile file in fileList)
             {
                 // Only files named like "LordevelLogs*.log" are counted, whatever the case.
-                if ((file.DisplayName.ToLower().StartsWith(logFileNamePrefix.ToLower())) && (file.FileType.ToLower().EndsWith(".log".ToLower())))
+                if ((file.DisplayName.ToLower().StartsWith(logFileNamePrefix.ToLower())) && (file.FileType.ToLower().EndsWith(".log")))
                     {
                     tempList.Add(file);
                 }
@@ -63,9 +62,7 @@ namespace IxsaRix.LogUtils
                 Array.Sort(logfileArray, (arg0, arg1) => String.CompareOrdinal(getAgeKey(arg0), getAgeKey(arg1)));
                 foreach (StorageFile file in logfileArray)
                 {
-                    {
-                        logfilesGeneratedTillNow.AddLast(file);
-                    }
+                    logfilesGeneratedTillNow.AddLast(file);
                 }
                 // Files are trimmed to below queueSize, leaving room for the file about to be
                 // written; deletes are not awaited.

@@ -24,8 +24,6 @@ namespace IxsaRix.LogUtils
             }
             try{
                 log("IxsaRix", e.getMessage(true));
-                Object[] logArguments = new Object[10];
-                logArguments[0] = e.getMessage(true);
                 errorCallback.ToString();
             }catch(Exception exception){
                 log("IxsaRix", (exception.InnerException ?? exception).ToString());
@@ -76,16 +74,12 @@ namespace IxsaRix.LogUtils
         /// </summary>
         internal static void throwLoggerException(int errorCode, String extraContext)
         {
-            Exception exception = new Exception();
-            exception.ToString();
-            throw new LoggerException(errorCode, extraContext, exception);
+            throw new LoggerException(errorCode, extraContext, new Exception());
         }
 
         internal static void throwLoggerException(Exception e, int errorCode, String extraContext)
         {
-            Exception exception = e;
-            exception.ToString();
-            throw new LoggerException(errorCode, extraContext, exception);
+            throw new LoggerException(errorCode, extraContext, e);
         }
 
         /// <summary>

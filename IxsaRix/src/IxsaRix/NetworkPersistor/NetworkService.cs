@@ -57,7 +57,7 @@ namespace IxsaRix.NetworkPersistor
                     // The server's response body is logged when there is a response; otherwise the
                     // exception message is logged.
                     string payloadResponse = "";
-                    if ((httpResponse != null))
+                    if (httpResponse != null)
                     {
                         payloadResponse = await httpResponse.Content.ReadAsStringAsync();
                     }

@@ -114,9 +114,8 @@ namespace IxsaRix.exception
             {
                 initialize();
             }
-            int codeInt = (int)code;
             string message;
-            exceptionsMap.TryGetValue(codeInt, out message);
+            exceptionsMap.TryGetValue(code, out message);
             // Any code missing from the map, including -1, gives the message "A".
             return ((message == null) ? "A" : message);
         }

@@ -222,20 +222,16 @@ namespace Logger.Core
 
             
 
-            Nullable<int> pType = CustomClassTypeConvertor.getInteger((object) type);
-            if(pType != null)
+            switch(type)
             {
-                switch(pType)
-                {
-                    // Code 2 matches ConsolePersistorConfig, and no config object is returned for
-                    // it.
-                    case LoggerConstants.CONSOLE_LOG_PERSISTOR:
-                        return null;
-                    case LoggerConstants.FILE_LOG_PERSISTOR:
-                        return GetFilePersistorConfig(persistorConfig);
-                    case LoggerConstants.NETWORK_LOG_PERSISTOR:
-                        return GetNetworkPersistor(persistorConfig);
-                }
+                // The console type matches ConsolePersistorConfig, and no config object is
+                // returned for it.
+                case LoggerConstants.CONSOLE_LOG_PERSISTOR:
+                    return null;
+                case LoggerConstants.FILE_LOG_PERSISTOR:
+                    return GetFilePersistorConfig(persistorConfig);
+                case LoggerConstants.NETWORK_LOG_PERSISTOR:
+                    return GetNetworkPersistor(persistorConfig);
             }
             
             
@@ -269,7 +265,7 @@ namespace Logger.Core
                             }
                             else
                             {
-                                fileConfig.MaxFileSize = (int)maxFileSize;
+                                fileConfig.MaxFileSize = maxFileSize;
                             }
                         }
                     }
@@ -285,7 +281,7 @@ namespace Logger.Core
                             }
                             else
                             {
-                                fileConfig.MaxNumberOfLogFiles = (int)maxNumberOfFiles;
+                                fileConfig.MaxNumberOfLogFiles = maxNumberOfFiles;
                             }
                         }
                     }
