@@ -41,8 +41,7 @@ namespace BinaryDataManager.BinaryUtil
             Filter = new HttpBaseProtocolFilter();
             Filter.AllowUI = false;
             Filter.AllowAutoRedirect = false;
-            // The value is passed to CancellationTokenSource as milliseconds: 180000 gives a
-            // three-minute timeout despite the parameter name.
+            // 180000 milliseconds is a three-minute timeout.
             SetTimeout(180000);
         }
 
@@ -82,11 +81,11 @@ namespace BinaryDataManager.BinaryUtil
         /// Zero or negative values leave the previous token source in place. The countdown starts
         /// when the source is created, not when the request is sent.
         /// </summary>
-        public void SetTimeout(int seconds)
+        public void SetTimeout(int milliseconds)
         {
-            if (seconds > 0)
+            if (milliseconds > 0)
             {
-                this.Cancellationtokensource = new CancellationTokenSource(seconds);
+                this.Cancellationtokensource = new CancellationTokenSource(milliseconds);
             }
         }
 

@@ -196,7 +196,7 @@ namespace BinaryDataManager.BinaryUtil
                 filepath = System.IO.Path.Combine(storagefolder.Path, fileName);
                 // Decoded before the file is touched, so a payload that is no base64 leaves an
                 // existing file as it was.
-                byte[] decodedString = System.Convert.FromBase64String(base64);
+                byte[] decodedBytes = System.Convert.FromBase64String(base64);
 
                 // ReplaceExisting truncates an existing file, so it holds only the new payload.
                 StorageFile file = storagefolder.CreateFileAsync(fileName, Windows.Storage.CreationCollisionOption.ReplaceExisting).AsTask().Result;
@@ -210,7 +210,7 @@ namespace BinaryDataManager.BinaryUtil
 
                 using (var writer = new System.IO.BinaryWriter(fos))
                 {
-                    writer.Write(decodedString);
+                    writer.Write(decodedBytes);
                 }
             }
             catch (System.Exception e)
@@ -235,29 +235,29 @@ namespace BinaryDataManager.BinaryUtil
          */
         public static string DecodeBase64File(string base64FilePath)
         {
-            string sourceFilePath = null;
+            string decodedFilePath = null;
             try
             {
                 // The decoded copy sits next to the source with "_binary" appended, e.g. "a.b64"
                 // becomes "a.b64_binary".
-                sourceFilePath = base64FilePath + "_binary";
+                decodedFilePath = base64FilePath + "_binary";
                 // The source file's text is the base64 to decode.
                 string base64 = System.IO.File.ReadAllText(base64FilePath);
                 // Converted to a name relative to storagefolder for CreateFileAsync; the method
                 // returns this relative form, not a full path.
-                sourceFilePath = sourceFilePath.Substring(storagefolder.Path.Length).TrimStart('\\', '/');
+                decodedFilePath = decodedFilePath.Substring(storagefolder.Path.Length).TrimStart('\\', '/');
                 // Decoded before the copy is touched, so text that is no base64 leaves an earlier
                 // copy as it was.
-                byte[] decodedString = Convert.FromBase64String(base64);
+                byte[] decodedBytes = Convert.FromBase64String(base64);
 
                 // ReplaceExisting truncates an earlier decoded copy.
-                StorageFile dstFile = storagefolder.CreateFileAsync(sourceFilePath, Windows.Storage.CreationCollisionOption
+                StorageFile dstFile = storagefolder.CreateFileAsync(decodedFilePath, Windows.Storage.CreationCollisionOption
                     .ReplaceExisting)
                     .AsTask().Result;
 
                 using (var fos = dstFile.OpenStreamForWriteAsync().Result)
                 {
-                    fos.Write(decodedString, 0, decodedString.Length);
+                    fos.Write(decodedBytes, 0, decodedBytes.Length);
 
                 }
 
@@ -269,7 +269,7 @@ namespace BinaryDataManager.BinaryUtil
                 // A source that cannot be read or decoded gives null, not the path of a copy.
                 return null;
             }
-            return sourceFilePath.Replace(@"\\", @"\\\");
+            return decodedFilePath.Replace(@"\\", @"\\\");
         }
 
 
