@@ -25,7 +25,7 @@ namespace BinaryDataManager.BinaryUtil
             {
                 for (int i = 0; i < jobs.getLength(); i++)
                 {
-                    Job job = createJobFromMap((JSLuaTable)(jobs[i]));
+                    Job job = createJobFromMap((JSLuaTable)jobs[i]);
                     if (job == null)
                     {
                         BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] Invalid job recieved from JS layer, ignoring the job");
@@ -42,14 +42,12 @@ namespace BinaryDataManager.BinaryUtil
         /// A job table that cannot be read, such as one without a request state, URL, blob id or
         /// blob name, or with a null header value, gives null, which the listener skips.
         /// </summary>
-        static private Job createJobFromMap(JSLuaTable luaTablejob)
+        static private Job createJobFromMap(JSLuaTable jobObj)
         {
             Job job = null;
             try
             {
                 job = new Job();
-                JSLuaTable jobObj = luaTablejob;
-                string val = null;
 
                 // A missing key is logged and makes the indexer's ToString throw, and that lands
                 // in the catch.
@@ -60,8 +58,7 @@ namespace BinaryDataManager.BinaryUtil
                 }
                 else
                 {
-                    val = jobObj[OnDemandUtilityConstants.REQUEST_STATE].ToString();
-                    job.setReqState(val);
+                    job.setReqState(jobObj[OnDemandUtilityConstants.REQUEST_STATE].ToString());
                 }
 
                 //Setting network timeout
@@ -71,10 +68,9 @@ namespace BinaryDataManager.BinaryUtil
                 if (jobObj.hashKeys.Contains(OnDemandUtilityConstants.NETWORK_TIMEOUT))
                 {
 
-                    val = jobObj[OnDemandUtilityConstants.NETWORK_TIMEOUT].ToString();
                     // A non-numeric or missing timeout leaves 0, which gives an immediately
                     // cancelled request.
-                    int.TryParse(val, out timeout);
+                    int.TryParse(jobObj[OnDemandUtilityConstants.NETWORK_TIMEOUT].ToString(), out timeout);
                     job.setNetworkTimeout(timeout);
 
 
@@ -100,8 +96,7 @@ namespace BinaryDataManager.BinaryUtil
                 }
                 else
                 {
-                    val = jobObj[OnDemandUtilityConstants.JOB_URL].ToString();
-                    job.setUrl(val);
+                    job.setUrl(jobObj[OnDemandUtilityConstants.JOB_URL].ToString());
                     }
 
                 if (jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_BLOBID))
@@ -112,9 +107,7 @@ namespace BinaryDataManager.BinaryUtil
                 else
                 {
                     BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] blobid is missing in job request");
-                    timeout = 0;
-                    val = jobObj[OnDemandUtilityConstants.JOB_BLOBID].ToString();
-                    job.setBlobid(val);
+                    job.setBlobid(jobObj[OnDemandUtilityConstants.JOB_BLOBID].ToString());
                 }
                 if(!jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_BLOBNAME))
                 {
@@ -123,8 +116,7 @@ namespace BinaryDataManager.BinaryUtil
                 }
                 else
                 {
-                    val = jobObj[OnDemandUtilityConstants.JOB_BLOBNAME].ToString();
-                    job.setImageColumnName(val);
+                    job.setImageColumnName(jobObj[OnDemandUtilityConstants.JOB_BLOBNAME].ToString());
                 }
 
                 //setting headers

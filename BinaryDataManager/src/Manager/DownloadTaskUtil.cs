@@ -367,18 +367,18 @@ namespace BinaryDataManager.Manager
             List<string> columnsToRetrive = new List<string>();
             columnsToRetrive.Add(columnName);
 
-            SQLiteStatement obj = SQLiteUtil.ExecuteSelect(sqlite, tableName, columnsToRetrive, pkTable);
+            SQLiteStatement statement = SQLiteUtil.ExecuteSelect(sqlite, tableName, columnsToRetrive, pkTable);
 
-            if (obj.DataCount != 0)
+            if (statement.DataCount != 0)
             {
-                String blobRef = obj[columnName]?.ToString();
-                obj.Dispose();
+                String blobRef = statement[columnName]?.ToString();
+                statement.Dispose();
                 SQLiteUtil.mutex.ReleaseMutex();
                 // An SQL NULL or the stored text "NULL" both mean no binary is linked yet and give
                 // 0.
                 return (blobRef == null || blobRef.Equals("NULL")) ? 0 : Convert.ToInt32(blobRef);
             }
-            obj.Dispose();
+            statement.Dispose();
             SQLiteUtil.mutex.ReleaseMutex();
             return -1;
         }
@@ -472,7 +472,7 @@ namespace BinaryDataManager.Manager
                     }
                     BinaryLogger.getSharedInstance.logTrace("[DownloadTaskUtil checkAndDeleteBinaryObject] updating the filepath also  " + filePath);
 
-                    valuesToBeUpdated.Add("state", (BinaryConstants.DELETE_ACCEPTED).ToString());
+                    valuesToBeUpdated.Add("state", BinaryConstants.DELETE_ACCEPTED.ToString());
                     // localPath is written back unchanged alongside the new state, so the path
                     // stays recorded after deletion.
                     valuesToBeUpdated.Add("localPath", filePath);
