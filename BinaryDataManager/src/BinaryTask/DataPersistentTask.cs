@@ -220,7 +220,7 @@ namespace BinaryDataManager.BinaryTask
         #region Task Ending
         private bool isInputAvailable(Chunk dataChunk)
         {
-            return dataChunk.getChunkBuffer().Length == 0 ? false : true;
+            return dataChunk.getChunkBuffer().Length != 0;
         }
         private void endTask()
         {

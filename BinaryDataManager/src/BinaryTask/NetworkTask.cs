@@ -65,7 +65,7 @@ namespace BinaryDataManager.BinaryTask
         private void unpackInputContext()
         {
             // The context is copied so that reads here cannot alter the caller's dictionary.
-            var binaryDataObject = new Dictionary<string, Object>((Dictionary<string, Object>) InputContext);
+            var binaryDataObject = new Dictionary<string, Object>(InputContext);
 
             if (binaryDataObject.ContainsKey(BinaryConstants.CHUNK_SIZE))
                 chunkSize = (int)(Double)binaryDataObject[BinaryConstants.CHUNK_SIZE];
@@ -84,7 +84,7 @@ namespace BinaryDataManager.BinaryTask
                 BinaryLogger.getSharedInstance.logWarning("Empty URL");
 
             if (binaryDataObject.ContainsKey(BinaryConstants.LORDEVEL_AUTH_HEADER))
-                authKey = (String) binaryDataObject[BinaryConstants.LORDEVEL_AUTH_HEADER].ToString();
+                authKey = binaryDataObject[BinaryConstants.LORDEVEL_AUTH_HEADER].ToString();
 
             if (binaryDataObject.ContainsKey(BinaryConstants.HEADERS))
                 headers = (Dictionary <string, string>) binaryDataObject[BinaryConstants.HEADERS];
@@ -316,7 +316,7 @@ namespace BinaryDataManager.BinaryTask
                     // On a 200 reply, a JSON body is read as a possible server error envelope, not
                     // as file data; an envelope with its error flag unset emits nothing and leaves
                     // the state unchanged, any other JSON body fails the download.
-                    if (contentType != null && (contentType).Equals("application/json", StringComparison.CurrentCultureIgnoreCase))
+                    if (contentType != null && contentType.Equals("application/json", StringComparison.CurrentCultureIgnoreCase))
                     {
                         var binaryException = isErrorResponse(Encoding.UTF8.GetString(responseData));
                         if (binaryException != null)
@@ -332,9 +332,9 @@ namespace BinaryDataManager.BinaryTask
                         // Each part goes out in a dictionary of its own, so the event keeps it.
                         outputContext = new Dictionary<string, Object>(outputContext);
                         BinaryLogger.getSharedInstance.logDebug("[NetworkTask - onHttpResponse] Size of total file downloaded.. "+ httpClient.GetResponse().Length);
-                        ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("DataChunk", chunk);
-                        ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("IsDownloadComplete", true);
-                        ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary (BinaryConstants.TOTAL_FILE_SIZE, (long)responseData.Length);
+                        outputContext.AddOrUpdateDictionary ("DataChunk", chunk);
+                        outputContext.AddOrUpdateDictionary ("IsDownloadComplete", true);
+                        outputContext.AddOrUpdateDictionary (BinaryConstants.TOTAL_FILE_SIZE, (long)responseData.Length);
                         taskContextUpdated();
                         BinaryLogger.getSharedInstance.logDebug(
                             "[NetworkTask - onHttpResponse] - File Download Complete with status code 200!!");
@@ -354,12 +354,12 @@ namespace BinaryDataManager.BinaryTask
                     // cover this chunk's bytes in the file, such as 1000000 to 2000000.
                     Chunk binaryPayload = new Chunk(responseData, totalBytesDownloaded, totalBytesDownloaded + responseData.Length);
                     outputContext = new Dictionary<string, Object>(outputContext);
-                    ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("DataChunk", binaryPayload);
-                    ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("TotalFileSize", totalFileSize);
+                    outputContext.AddOrUpdateDictionary ("DataChunk", binaryPayload);
+                    outputContext.AddOrUpdateDictionary ("TotalFileSize", totalFileSize);
                     // An empty partial reply is the end signal when the size is unknown, and
                     // downstream needs the flag in the same context update as the final chunk.
                     if (responseData.Length == 0) {
-                        ((Dictionary<string, Object>) outputContext).AddOrUpdateDictionary ("IsDownloadComplete", true);
+                        outputContext.AddOrUpdateDictionary ("IsDownloadComplete", true);
                     }
                     updateDownloadedBytes(responseData.Length);
                     taskContextUpdated();

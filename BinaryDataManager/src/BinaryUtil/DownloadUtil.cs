@@ -38,7 +38,6 @@ namespace BinaryDataManager.BinaryUtil
             }else if(currentTask.Status == TaskStatus.RanToCompletion)
             {
                 BinaryLogger.getSharedInstance.logDebug("BINARY");
-                currentTask = null;
                 currentTask = new Task(() => { pMaster.run(); });
                 currentTask.Start();
             }
@@ -70,7 +69,6 @@ namespace BinaryDataManager.BinaryUtil
             else if (currentTask.Status == TaskStatus.RanToCompletion)
             {
                 BinaryLogger.getSharedInstance.logDebug("BINARY");
-                currentTask = null;
                 currentTask = new Task(() => { pMaster.run(); });
                 currentTask.Start();
             }
@@ -91,7 +89,6 @@ namespace BinaryDataManager.BinaryUtil
         {
             BinaryLogger.getSharedInstance.logDebug("BINARY thread got terminated and starting the thread again");
             pMaster.resetThreadState();
-            currentTask = null;
             currentTask = new Task(() => { pMaster.run(); });
             currentTask.Start();
         }

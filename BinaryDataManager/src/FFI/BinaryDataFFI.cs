@@ -36,7 +36,6 @@ namespace BinaryDataManager.FFI
         public static void getBinaryDataFilePath(string databaseName, string tableName, string binaryColumnName, object pkTableObject, IJSFunction successCallback, IJSFunction errorCallback)
         {
             binaryDataManager = Manager.BinaryDataManager.getInstance();
-            ConvertLuatableToDictionary(pkTableObject as LuaTable);
             binaryDataManager.getBinaryDataFilePath(databaseName, tableName, binaryColumnName, ConvertLuatableToDictionary(pkTableObject as LuaTable), delegate (bool success, string filePath, Dictionary<string, object> error) {
                 LuaTable resultTable = new LuaTable();
                 if(success)

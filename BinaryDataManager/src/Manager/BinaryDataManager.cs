@@ -189,7 +189,7 @@ namespace BinaryDataManager.Manager
                 Dictionary<string, object> inputContext = new Dictionary<string, object>();
                 // Concatenating into a new empty dictionary gives the task its own key set. Values
                 // such as pkTable are still shared references with the caller.
-                downloadTask.InputContext = inputContext.Concat(downloadConfig).ToDictionary(x => x.Key, x => x.Value); ;   // shallow copy of download config to downloadTask
+                downloadTask.InputContext = inputContext.Concat(downloadConfig).ToDictionary(x => x.Key, x => x.Value);   // shallow copy of download config to downloadTask
                                           
                 // update map with task
                 tasks.AddOrUpdateDictionary(blobId, downloadTask);
@@ -656,7 +656,7 @@ namespace BinaryDataManager.Manager
                 moveTaskToFinishedQueue(task);
 
                 // do any post processing
-                bool isTaskSuccessful = (Event.getCurrentTaskState() == TaskState.COMPLETED) ? true : false;
+                bool isTaskSuccessful = Event.getCurrentTaskState() == TaskState.COMPLETED;
                 postProcess(task, isTaskSuccessful);
 
                 // Only one waiting task is started per completion, which keeps the running count
@@ -732,7 +732,7 @@ namespace BinaryDataManager.Manager
             {
                 // Stopping clears the stored metadata for the blob, unlike pause, which keeps
                 // progress.
-                DownloadTaskUtil.clearBinaryMetadata(dbname.ToString(), tableName, binaryColumnName, blobId);
+                DownloadTaskUtil.clearBinaryMetadata(dbname, tableName, binaryColumnName, blobId);
             }catch(BinaryDataException e)
             {
                 var errorContext = getErrorContextFromException(e);
@@ -798,7 +798,7 @@ namespace BinaryDataManager.Manager
         /// <returns>int</returns>
         private int updateBinaryMetadata(DownloadTask task, int state){
 
-            var blobId = ((Dictionary<string, Object>)task.InputContext)[BinaryConstants.BLOB_ID].ToString();
+            var blobId = task.InputContext[BinaryConstants.BLOB_ID].ToString();
             
             BinaryLogger.getSharedInstance.logTrace("[BinaryDataManager updateBinaryMetadata] update for task " + task 
                                                     + " with state " + state);
@@ -808,7 +808,7 @@ namespace BinaryDataManager.Manager
             if (task.OutputContext.ContainsKey(BinaryConstants.FILE_PATH)){
                 filePath = task.OutputContext[BinaryConstants.FILE_PATH].ToString();
             }
-            String dbname = ((Dictionary<string, Object>)task.InputContext)[BinaryConstants.SOURCE_DB].ToString();
+            String dbname = task.InputContext[BinaryConstants.SOURCE_DB].ToString();
 
             long size = 0;
             if(task.OutputContext.ContainsKey(BinaryConstants.TOTAL_FILE_SIZE)){
