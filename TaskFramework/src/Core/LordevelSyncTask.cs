@@ -269,36 +269,12 @@ namespace TaskFramework.Core
             // events in the order they happened.
             if (listeners != null && listeners.Count() > 0)
             {
-                // A fresh dictionary per event, so the ContainsKey branches always take the Add
-                // path. The contexts themselves are passed by reference, not copied.
+                // A fresh dictionary per event. The contexts themselves are passed by reference,
+                // not copied.
                 Dictionary<String, Dictionary<String, Object>> dictionary = new Dictionary<string, Dictionary<string, object>>();
-
-                if (dictionary.ContainsKey(TaskConstants.INPUT_CONTEXT))
-                {
-                    dictionary[TaskConstants.INPUT_CONTEXT] = InputContext;
-                }
-                else
-                {
-                    dictionary.Add(TaskConstants.INPUT_CONTEXT, InputContext);
-                }
-
-                if (dictionary.ContainsKey(TaskConstants.OUTPUT_CONTEXT))
-                {
-                    dictionary[TaskConstants.OUTPUT_CONTEXT] = outputContext;
-                }
-                else
-                {
-                    dictionary.Add(TaskConstants.OUTPUT_CONTEXT, outputContext);
-                }
-
-                if (dictionary.ContainsKey(TaskConstants.ERROR_CONTEXT))
-                {
-                    dictionary[TaskConstants.ERROR_CONTEXT] = errorContext;
-                }
-                else
-                {
-                    dictionary.Add(TaskConstants.ERROR_CONTEXT, errorContext);
-                }
+                dictionary.Add(TaskConstants.INPUT_CONTEXT, InputContext);
+                dictionary.Add(TaskConstants.OUTPUT_CONTEXT, outputContext);
+                dictionary.Add(TaskConstants.ERROR_CONTEXT, errorContext);
 
                 TaskEvent Tevent = new TaskEvent(this, previousState, currentState, dictionary);
 
@@ -306,8 +282,7 @@ namespace TaskFramework.Core
                 {
                     foreach (ITaskListener eachListener in listeners)
                     {
-                        ITaskListener currentListener = eachListener;
-                        lastNotification = lastNotification.ContinueWith(previous => currentListener.taskEventReceived(Tevent));
+                        lastNotification = lastNotification.ContinueWith(previous => eachListener.taskEventReceived(Tevent));
                     }
                 }
             }
@@ -676,7 +651,6 @@ namespace TaskFramework.Core
         private void startOffInitialTasks()
         {
             List<int> initialTaskIndices = new List<int>();
-            initialTaskIndices.Clear();
 
             if (dependencyMatrix != null)
             {
