@@ -54,12 +54,8 @@ namespace BinaryDataManager.BinaryUtil
                 if(!jobObj.hashKeys.Contains(OnDemandUtilityConstants.REQUEST_STATE))
                 {
                     BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] Request state is missing in job request");
-                    job.setReqState(jobObj[OnDemandUtilityConstants.REQUEST_STATE].ToString());
                 }
-                else
-                {
-                    job.setReqState(jobObj[OnDemandUtilityConstants.REQUEST_STATE].ToString());
-                }
+                job.setReqState(jobObj[OnDemandUtilityConstants.REQUEST_STATE].ToString());
 
                 //Setting network timeout
 
@@ -92,32 +88,23 @@ namespace BinaryDataManager.BinaryUtil
                 if (!jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_URL))
                 {
                     BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] URL is missing in job request");
-                    job.setUrl(jobObj[OnDemandUtilityConstants.JOB_URL].ToString());
                 }
-                else
-                {
-                    job.setUrl(jobObj[OnDemandUtilityConstants.JOB_URL].ToString());
-                    }
+                job.setUrl(jobObj[OnDemandUtilityConstants.JOB_URL].ToString());
 
                 if (jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_BLOBID))
                 {
                     BinaryLogger.getSharedInstance.logDebug("BINARY[lordevel.sync.pollingThread.listner] blobid is job request" + jobObj[OnDemandUtilityConstants.JOB_BLOBID]);
-                    job.setBlobid(jobObj[OnDemandUtilityConstants.JOB_BLOBID].ToString());
                 }
                 else
                 {
                     BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] blobid is missing in job request");
-                    job.setBlobid(jobObj[OnDemandUtilityConstants.JOB_BLOBID].ToString());
                 }
+                job.setBlobid(jobObj[OnDemandUtilityConstants.JOB_BLOBID].ToString());
                 if(!jobObj.hashKeys.Contains(OnDemandUtilityConstants.JOB_BLOBNAME))
                 {
                     BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] blobname is missing in job request");
-                    job.setImageColumnName(jobObj[OnDemandUtilityConstants.JOB_BLOBNAME].ToString());
                 }
-                else
-                {
-                    job.setImageColumnName(jobObj[OnDemandUtilityConstants.JOB_BLOBNAME].ToString());
-                }
+                job.setImageColumnName(jobObj[OnDemandUtilityConstants.JOB_BLOBNAME].ToString());
 
                 //setting headers
                 JSLuaTable luaTableHeaders = jobObj[OnDemandUtilityConstants.JOB_HTTP_HEADERS] as JSLuaTable;
