@@ -355,7 +355,7 @@ namespace BinaryDataManager.BinaryTask
                     Chunk binaryPayload = new Chunk(responseData, totalBytesDownloaded, totalBytesDownloaded + responseData.Length);
                     outputContext = new Dictionary<string, Object>(outputContext);
                     outputContext.AddOrUpdateDictionary ("DataChunk", binaryPayload);
-                    outputContext.AddOrUpdateDictionary ("TotalFileSize", totalFileSize);
+                    outputContext.AddOrUpdateDictionary (BinaryConstants.TOTAL_FILE_SIZE, totalFileSize);
                     // An empty partial reply is the end signal when the size is unknown, and
                     // downstream needs the flag in the same context update as the final chunk.
                     if (responseData.Length == 0) {

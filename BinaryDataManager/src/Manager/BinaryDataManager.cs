@@ -776,7 +776,7 @@ namespace BinaryDataManager.Manager
             }
             if (null != pauseHandler){
                 // check if error encountered is null or not
-                if (((List<System.Exception>)task.ErrorContext["ErrorContext"]).Count == 0){
+                if (((List<System.Exception>)task.ErrorContext[TaskConstants.ERROR_CONTEXT]).Count == 0){
                     // A shallow copy gives the app its own key set while the values stay shared
                     // with the task.
                     var outputContext = task.OutputContext.GetShallowCopy();
@@ -875,7 +875,7 @@ namespace BinaryDataManager.Manager
             // call application handler
             if (null != downloadCompleteHandler){
                 // check if error encountered is null or not
-                if (((List<System.Exception>)task.ErrorContext["ErrorContext"]).Count == 0){
+                if (((List<System.Exception>)task.ErrorContext[TaskConstants.ERROR_CONTEXT]).Count == 0){
                     BinaryLogger.getSharedInstance.logTrace("[BinaryDataManager postProcess] outputContext for " +
                                                           "download " + task.OutputContext);
                     // On success the task is expected to have put FILE_PATH in its output context;

@@ -67,12 +67,12 @@ namespace BinaryDataManager.Manager
                 // downloaded size is reported as zero instead of asking the file system.
                 if (Convert.ToInt32(metadata["state"]) == BinaryConstants.DELETE_ACCEPTED)
                 {
-                    metadata.Add("TotalBytesDownloaded", "0");
+                    metadata.Add(BinaryConstants.TOTAL_BYTES_DOWNLOADED, "0");
                 }
                 else
                 {
                     long fileSize = new FileHandler(filePath.Replace(@"\\", "\\")).getFileSize();
-                    metadata.Add("TotalBytesDownloaded", fileSize.ToString());
+                    metadata.Add(BinaryConstants.TOTAL_BYTES_DOWNLOADED, fileSize.ToString());
                 }
             }
             statement.Dispose();
