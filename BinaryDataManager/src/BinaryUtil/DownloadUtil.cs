@@ -1,5 +1,4 @@
 using BinaryDataManager.Misc;
-using JSDecl = Framework.IJSFunction;
 using System.Threading.Tasks;
 using Framework;
 using Windows.Data.Json;
@@ -21,8 +20,8 @@ namespace BinaryDataManager.BinaryUtil
 		/// Registers the script callbacks before starting polling, so jobs handled by the new task
 		/// see the current handlers.
 		/// </summary>
-		public static void BinaryThreadInit(JSDecl prepareJobs, JSDecl getPreparedJobs,
-		JSDecl succCallback, JSDecl errCallback)
+		public static void BinaryThreadInit(IJSFunction prepareJobs, IJSFunction getPreparedJobs,
+		IJSFunction succCallback, IJSFunction errCallback)
 		{
             RegisteredCallbackUtility.setPrepareJobsCallbackHandler(prepareJobs);
             RegisteredCallbackUtility.setGetJobsCallBackHandler(getPreparedJobs);

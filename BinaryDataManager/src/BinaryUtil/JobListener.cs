@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using BinaryDataManager.Misc;
 using BinaryUtil;
 
-using JSLuaTable = Framework.LuaTable;
+using Framework;
 
 
 namespace BinaryDataManager.BinaryUtil
@@ -16,7 +16,7 @@ namespace BinaryDataManager.BinaryUtil
         static public void listner(object[] jsRawJobs)
         {
             BinaryLogger.getSharedInstance.logTrace("BINARY [lordevel.sync.pollingThread.listner] jsRawJobs called "+jsRawJobs.Length);
-            JSLuaTable jobs = (JSLuaTable)jsRawJobs[0];
+            LuaTable jobs = (LuaTable)jsRawJobs[0];
 
             // A null table is logged without a size and skipped by the check below.
             BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] called actual array job size" + jobs?.getLength());
@@ -25,7 +25,7 @@ namespace BinaryDataManager.BinaryUtil
             {
                 for (int i = 0; i < jobs.getLength(); i++)
                 {
-                    Job job = createJobFromMap((JSLuaTable)jobs[i]);
+                    Job job = createJobFromMap((LuaTable)jobs[i]);
                     if (job == null)
                     {
                         BinaryLogger.getSharedInstance.logDebug("BINARY [lordevel.sync.pollingThread.listner] Invalid job recieved from JS layer, ignoring the job");
@@ -42,7 +42,7 @@ namespace BinaryDataManager.BinaryUtil
         /// A job table that cannot be read, such as one without a request state, URL, blob id or
         /// blob name, or with a null header value, gives null, which the listener skips.
         /// </summary>
-        static private Job createJobFromMap(JSLuaTable jobObj)
+        static private Job createJobFromMap(LuaTable jobObj)
         {
             Job job = null;
             try
@@ -107,7 +107,7 @@ namespace BinaryDataManager.BinaryUtil
                 job.setImageColumnName(jobObj[OnDemandUtilityConstants.JOB_BLOBNAME].ToString());
 
                 //setting headers
-                JSLuaTable luaTableHeaders = jobObj[OnDemandUtilityConstants.JOB_HTTP_HEADERS] as JSLuaTable;
+                LuaTable luaTableHeaders = jobObj[OnDemandUtilityConstants.JOB_HTTP_HEADERS] as LuaTable;
                 if (luaTableHeaders == null)
                 {
                     BinaryLogger.getSharedInstance.logWarning("BINARY [lordevel.sync.pollingThread.listner] headers are missing in job request");
@@ -126,7 +126,7 @@ namespace BinaryDataManager.BinaryUtil
                     job.setHeaders(headers);
                 }
                 //setting payload
-                JSLuaTable luaTablePayload = jobObj[OnDemandUtilityConstants.JOB_HTTP_PARAMS] as JSLuaTable;
+                LuaTable luaTablePayload = jobObj[OnDemandUtilityConstants.JOB_HTTP_PARAMS] as LuaTable;
                 if (luaTablePayload == null)
                 {
                     BinaryLogger.getSharedInstance.logWarning("BINARY [lordevel.sync.pollingThread.listner] http params are missing in job request");
