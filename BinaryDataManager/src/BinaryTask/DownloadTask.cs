@@ -20,7 +20,7 @@ namespace BinaryDataManager.BinaryTask
         private DataPersistentTask dpTask;
         private String networkTaskName;
         private String dpTaskName;
-        private Object synchronized = new Object();
+        private Object eventLock = new Object();
 
         #region Instantiation
         public DownloadTask(String name) : base(name)
@@ -89,7 +89,7 @@ namespace BinaryDataManager.BinaryTask
         {
             // Events may come from different threads. The lock serialises the handling so that
             // state changes happen one at a time.
-            lock (synchronized)
+            lock (eventLock)
             {
                 if (taskEvent == null) return;
                 LordevelSyncTask eventSourceTask = taskEvent.getEventSourceTask();

@@ -391,10 +391,10 @@ namespace BinaryDataManager.BinaryTask
                     String reason = httpClient.ResponseMessage.ReasonPhrase;
                     BinaryLogger.getSharedInstance.logDebug(
                         "[NetworkTask - onHttpResponse] Status Code 0 -> Throwable error " + reason);
-                    var binaryException1 = new BinaryDataException(
+                    var connectionException = new BinaryDataException(
                         BinaryErrorConstants.CODE_FAILED_TO_CONNECT_TO_SERVER,
                         string.Format("{0} {1}",BinaryErrorConstants.MSG_FAILED_TO_CONNECT_TO_SERVER, reason), blobId);
-                    raiseError(binaryException1);
+                    raiseError(connectionException);
                     break;
 
                 default:

@@ -33,9 +33,9 @@ namespace BinaryDataManager.BinaryUtil
             }
         }
 
-        public static void setPrepareJobsCallbackHandler(IJSFunction getNextJob)
+        public static void setPrepareJobsCallbackHandler(IJSFunction prepareJobs)
         {
-            prepareJobs_ = getNextJob;
+            prepareJobs_ = prepareJobs;
         }
 
         /// <summary>

@@ -559,10 +559,10 @@ namespace BinaryDataManager.Manager
 
         /// <summary>stopDownload</summary>
         /// <param name="blobId">String</param>
-        /// <param name="donwloadCancelHandler">onDownloadCancelled</param>
+        /// <param name="downloadCancelHandler">onDownloadCancelled</param>
         /// <returns>void</returns>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void stopDownload(String blobId, onDownloadCancelled donwloadCancelHandler){
+        public void stopDownload(String blobId, onDownloadCancelled downloadCancelHandler){
 
             // TryGetValue is outside the try, so a null blobId throws ArgumentNullException to the
             // caller instead of reaching the cancel handler.
@@ -575,7 +575,7 @@ namespace BinaryDataManager.Manager
                 }
 
                 // add handlers
-                downloadCancelHandlers.AddOrUpdateDictionary(blobId, donwloadCancelHandler);
+                downloadCancelHandlers.AddOrUpdateDictionary(blobId, downloadCancelHandler);
 
                 // A task the manager has started stands in the in-progress queue, and may still
                 // read UN_SCHEDULED until its start has run. A task that is not running (waiting,
@@ -592,8 +592,8 @@ namespace BinaryDataManager.Manager
                 }
             }catch(BinaryDataException e){
                 var errorContext = getErrorContextFromException(e);
-                if (null != donwloadCancelHandler){
-                    donwloadCancelHandler(blobId, false, errorContext);
+                if (null != downloadCancelHandler){
+                    downloadCancelHandler(blobId, false, errorContext);
                 }
                 // On failure the handler has already been called, so the entry is dropped to keep
                 // it from firing a second time.
@@ -642,41 +642,41 @@ namespace BinaryDataManager.Manager
         /// arrive on the task's own thread.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void taskEventReceived(TaskEvent Event){
+        public void taskEventReceived(TaskEvent taskEvent){
 
-            var task = (DownloadTask)Event.getEventSourceTask();
+            var task = (DownloadTask)taskEvent.getEventSourceTask();
 
             // Both COMPLETED and ERROR_ENCOUNTERED end a download, and each frees an in-progress
             // slot.
-            if (isTaskCompleted(Event)){
+            if (isTaskCompleted(taskEvent)){
                 BinaryLogger.getSharedInstance.logTrace("[BinaryDataManager taskEventReceived] End state received from task.." 
-                                                      + task + " state " + Event.getCurrentTaskState());
+                                                      + task + " state " + taskEvent.getCurrentTaskState());
 
                 //remove from inProgressQueue, add to completedQueue and start next
                 moveTaskToFinishedQueue(task);
 
                 // do any post processing
-                bool isTaskSuccessful = Event.getCurrentTaskState() == TaskState.COMPLETED;
+                bool isTaskSuccessful = taskEvent.getCurrentTaskState() == TaskState.COMPLETED;
                 postProcess(task, isTaskSuccessful);
 
                 // Only one waiting task is started per completion, which keeps the running count
                 // at or below the limit.
                 startNextDownloadTask();
                 
-            }else if (Event.getCurrentTaskState() == TaskState.PAUSED){
+            }else if (taskEvent.getCurrentTaskState() == TaskState.PAUSED){
                 handlePauseEvent(task);
             
-            }else if (Event.getCurrentTaskState() == TaskState.STOPPED){
+            }else if (taskEvent.getCurrentTaskState() == TaskState.STOPPED){
                 handleStopEvent(task);
             }
         }
 
         /// <summary>isTaskCompleted</summary>
-        /// /// <param name="Event">TaskEvent</param>
+        /// <param name="taskEvent">TaskEvent</param>
         /// <returns>bool</returns>
-        private bool isTaskCompleted(TaskEvent Event){
-            return ((Event.getCurrentTaskState() == TaskState.COMPLETED)
-                  || (Event.getCurrentTaskState() == TaskState.ERROR_ENCOUNTERED));
+        private bool isTaskCompleted(TaskEvent taskEvent){
+            return ((taskEvent.getCurrentTaskState() == TaskState.COMPLETED)
+                  || (taskEvent.getCurrentTaskState() == TaskState.ERROR_ENCOUNTERED));
         }
 
         /// <summary>startNextDownloadTask</summary>
@@ -691,7 +691,7 @@ namespace BinaryDataManager.Manager
             }
 
         }
-        /// /// <summary>moveTaskToFinishedQueue</summary>
+        /// <summary>moveTaskToFinishedQueue</summary>
         /// <param name="task">DownloadTask</param>
         /// <returns>void</returns>
         private void moveTaskToFinishedQueue(DownloadTask task){
@@ -701,7 +701,7 @@ namespace BinaryDataManager.Manager
             finishedQueue.AddFirst(task);
         }
 
-        /// /// <summary>handleStopEvent</summary>
+        /// <summary>handleStopEvent</summary>
         /// <param name="task">DownloadTask</param>
         /// <returns>void</returns>
         private void handleStopEvent(DownloadTask task){
@@ -720,9 +720,9 @@ namespace BinaryDataManager.Manager
             task.getInputContext().TryGetValue(BinaryConstants.BLOB_ID, out Object blobIdObj);
             String blobId = blobIdObj.ToString();
 
-            onDownloadCancelled donwloadCancelHandler = null;
+            onDownloadCancelled downloadCancelHandler = null;
 
-            downloadCancelHandlers.TryGetValue(blobId, out donwloadCancelHandler);
+            downloadCancelHandlers.TryGetValue(blobId, out downloadCancelHandler);
             // The handler is removed before the database call so it fires exactly once, whether
             // the clear succeeds or fails.
             downloadCancelHandlers.Remove(blobId);
@@ -736,16 +736,16 @@ namespace BinaryDataManager.Manager
             }catch(BinaryDataException e)
             {
                 var errorContext = getErrorContextFromException(e);
-                if (null != donwloadCancelHandler)
+                if (null != downloadCancelHandler)
                 {
-                    donwloadCancelHandler(blobId, false, errorContext);
+                    downloadCancelHandler(blobId, false, errorContext);
                 }
                 return;
             }
 
-            if (null != donwloadCancelHandler)
+            if (null != downloadCancelHandler)
             {
-                donwloadCancelHandler(blobId, true, null);
+                downloadCancelHandler(blobId, true, null);
             }
         }
 

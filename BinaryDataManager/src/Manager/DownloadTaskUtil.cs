@@ -34,11 +34,11 @@ namespace BinaryDataManager.Manager
                 Dictionary<string, string> whereClause = new Dictionary<string, string> { { "id", blobId } };
                 return getBinaryMetadata(SQLITE, whereClause);
             }
-            catch (BinaryDataException win_sqllite_exception)
+            catch (BinaryDataException sqliteException)
             {
                 // Only BinaryDataException is caught here; other exceptions pass through
                 // unwrapped, and the original is kept as the inner exception.
-                throw new BinaryDataException(BinaryErrorConstants.CODE_SQLITE_EXECUTE_FAILED, BinaryErrorConstants.MSG_SQLITE_EXECUTE_FAILED, win_sqllite_exception,blobId);
+                throw new BinaryDataException(BinaryErrorConstants.CODE_SQLITE_EXECUTE_FAILED, BinaryErrorConstants.MSG_SQLITE_EXECUTE_FAILED, sqliteException,blobId);
             }
             finally
             {
@@ -282,10 +282,10 @@ namespace BinaryDataManager.Manager
                 SQLiteConnection sqlite = dbHandler.getConnection();
                 return SQLiteUtil.ExecuteUpdate(sqlite, tableName, valuesToBeUpdated, whereClause);
             }
-            catch (BinaryDataException win_sqllite_exception)
+            catch (BinaryDataException sqliteException)
             {
-                BinaryLogger.getSharedInstance.logError("[DownloadTaskUtil checkAndCreateDownloadTask] SQLiteException thrown " + win_sqllite_exception);
-                throw new BinaryDataException(BinaryErrorConstants.CODE_SQLITE_EXECUTE_FAILED, BinaryErrorConstants.MSG_SQLITE_EXECUTE_FAILED, win_sqllite_exception);
+                BinaryLogger.getSharedInstance.logError("[DownloadTaskUtil checkAndCreateDownloadTask] SQLiteException thrown " + sqliteException);
+                throw new BinaryDataException(BinaryErrorConstants.CODE_SQLITE_EXECUTE_FAILED, BinaryErrorConstants.MSG_SQLITE_EXECUTE_FAILED, sqliteException);
             }
             finally
             {
