@@ -276,13 +276,13 @@ namespace TaskFramework.Core
                 dictionary.Add(TaskConstants.OUTPUT_CONTEXT, outputContext);
                 dictionary.Add(TaskConstants.ERROR_CONTEXT, errorContext);
 
-                TaskEvent Tevent = new TaskEvent(this, previousState, currentState, dictionary);
+                TaskEvent taskEvent = new TaskEvent(this, previousState, currentState, dictionary);
 
                 lock (notificationLock)
                 {
                     foreach (ITaskListener eachListener in listeners)
                     {
-                        lastNotification = lastNotification.ContinueWith(previous => eachListener.taskEventReceived(Tevent));
+                        lastNotification = lastNotification.ContinueWith(previous => eachListener.taskEventReceived(taskEvent));
                     }
                 }
             }
