@@ -186,10 +186,9 @@ namespace BinaryDataManager.Manager
                 // afterwards.
                 setDownloadConfig(downloadConfig, dbname, tableName, binaryColumnName, pkTable, blobId);
 
-                Dictionary<string, object> inputContext = new Dictionary<string, object>();
-                // Concatenating into a new empty dictionary gives the task its own key set. Values
-                // such as pkTable are still shared references with the caller.
-                downloadTask.InputContext = inputContext.Concat(downloadConfig).ToDictionary(x => x.Key, x => x.Value);   // shallow copy of download config to downloadTask
+                // A copy gives the task its own key set. Values such as pkTable are still shared
+                // references with the caller.
+                downloadTask.InputContext = new Dictionary<string, object>(downloadConfig);   // shallow copy of download config to downloadTask
                                           
                 // update map with task
                 tasks.AddOrUpdateDictionary(blobId, downloadTask);

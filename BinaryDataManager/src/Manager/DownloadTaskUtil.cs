@@ -108,8 +108,7 @@ namespace BinaryDataManager.Manager
                 if (SQLiteUtil.ExecuteUpdate(sqlite, tableName, updateParams, whereClause) == 1)
                 {
                     Dictionary<string, string> deleteFilter = new Dictionary<string, string> { { "id", blobId } };
-                    int rowsAffected = SQLiteUtil.ExecuteDelete(sqlite, "konysyncBLOBSTOREMANAGER", deleteFilter);
-                    return rowsAffected;
+                    return SQLiteUtil.ExecuteDelete(sqlite, "konysyncBLOBSTOREMANAGER", deleteFilter);
                 }
                 return 0;
             }
@@ -344,9 +343,7 @@ namespace BinaryDataManager.Manager
             insertParams.Add("state", state.ToString());
             insertParams.Add("size", "0");
             insertParams.Add("localPath", "");
-            long rowid = SQLiteUtil.ExecuteInsert(sqlite, "konysyncBLOBSTOREMANAGER", insertParams);
-
-            return rowid;
+            return SQLiteUtil.ExecuteInsert(sqlite, "konysyncBLOBSTOREMANAGER", insertParams);
         }
 
 
