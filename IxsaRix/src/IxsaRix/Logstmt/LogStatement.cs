@@ -37,9 +37,6 @@ namespace IxsaRix.Logstmt
         /// </summary>
         static LogStatement()
         {
-            deviceID = string.Empty;
-            deviceModel = string.Empty;
-            
             EasClientDeviceInformation info = new EasClientDeviceInformation();
             deviceID = info.Id.ToString();
             deviceModel = info.SystemManufacturer + " " + info.SystemProductName + " " + info.OperatingSystem;
