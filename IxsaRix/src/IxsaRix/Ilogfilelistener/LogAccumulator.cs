@@ -50,7 +50,7 @@ namespace IxsaRix.Ilogfilelistener
                 {
                     foreach (ILogAccumulatorListener listener in listeners)
                     {
-                        listener.RecievedStatement(statement);
+                        listener.ReceivedStatement(statement);
                     }
                 }
             }catch (Exception le)

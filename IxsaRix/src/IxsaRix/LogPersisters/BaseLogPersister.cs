@@ -52,7 +52,7 @@ namespace IxsaRix.LogPersisters
             }
         }
 
-        public virtual void RecievedStatement(LogStatement statement)
+        public virtual void ReceivedStatement(LogStatement statement)
         {
             
         }

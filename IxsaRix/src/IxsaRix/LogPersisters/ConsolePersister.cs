@@ -44,14 +44,14 @@ namespace IxsaRix.LogPersisters
         }
         /// <summary>
         /// Overridden empty so that flushed batches are not written a second time. Statements come
-        /// in only through RecievedStatement.
+        /// in only through ReceivedStatement.
         /// </summary>
         public override void FlushEventReceived(List<LogStatement> context)
         {
 
         }
 
-        public override void RecievedStatement(LogStatement statement)
+        public override void ReceivedStatement(LogStatement statement)
         {
             try
             {

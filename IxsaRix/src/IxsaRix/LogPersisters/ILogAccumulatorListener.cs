@@ -16,7 +16,7 @@ namespace IxsaRix.LogPersisters
         /// @since 8.3.0.1
         /// </summary>
         /// <param name="statement"></param>
-        void RecievedStatement(LogStatement statement);
+        void ReceivedStatement(LogStatement statement);
 
         /// <summary>
         /// this function is raised when this accumulator instance is set to

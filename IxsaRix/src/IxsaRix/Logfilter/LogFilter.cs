@@ -116,7 +116,7 @@ namespace IxsaRix.Logfilter
         /// </summary>
         /// <param name="logStatement">log statement to process</param>
         /// @since 8.3.0.1
-        internal void ProccessLogStatement(LogStatement statement)
+        internal void ProcessLogStatement(LogStatement statement)
         {
            // A true result means the statement passes and goes to UnfilteredStatement; a false
            // result means it is filtered out and goes to FilteredStatement.

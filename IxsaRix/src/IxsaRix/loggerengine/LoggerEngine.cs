@@ -132,7 +132,7 @@ namespace IxsaRix.loggerengine
             if (logFilter == null)
                 throw new LoggerException(LoggerExceptionCodes.LOGFILTER_NOT_INITIALIZED, "[LoggerEngine][processLogStatement]");
             
-            logFilter.ProccessLogStatement(statement);
+            logFilter.ProcessLogStatement(statement);
         }
 
         private void SubscribePersistor(List<ILogAccumulatorListener> persisters)
