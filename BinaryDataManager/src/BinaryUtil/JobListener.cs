@@ -13,7 +13,7 @@ namespace BinaryDataManager.BinaryUtil
         /// Expects args[0] to be a LuaTable array of jobs. Jobs run one after another on the
         /// calling thread.
         /// </summary>
-        static public void listner(object[] jsRawJobs)
+        static public void listener(object[] jsRawJobs)
         {
             BinaryLogger.getSharedInstance.logTrace("BINARY [lordevel.sync.pollingThread.listner] jsRawJobs called "+jsRawJobs.Length);
             LuaTable jobs = (LuaTable)jsRawJobs[0];

@@ -60,7 +60,7 @@ namespace BinaryDataManager.BinaryUtil
                         if (nextJobIdTable.getLength() > 0)
                         {
                             // If there are jobs , process it 
-                            JobListener.listner(nextJob);
+                            JobListener.listener(nextJob);
                             BinaryLogger.getSharedInstance.logInfo("BINARY Jobs recieved are empty so ignoring the jobs and in wait state");
                         }
                         else

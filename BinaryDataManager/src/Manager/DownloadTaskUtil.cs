@@ -361,10 +361,10 @@ namespace BinaryDataManager.Manager
         private static int getBlobRef(SQLiteConnection sqlite, string tableName, string binaryColumnName, Dictionary<string, string> pkTable)
         {
             string columnName = string.Format("blobref_{0}", binaryColumnName);
-            List<string> columnsToRetrive = new List<string>();
-            columnsToRetrive.Add(columnName);
+            List<string> columnsToRetrieve = new List<string>();
+            columnsToRetrieve.Add(columnName);
 
-            SQLiteStatement statement = SQLiteUtil.ExecuteSelect(sqlite, tableName, columnsToRetrive, pkTable);
+            SQLiteStatement statement = SQLiteUtil.ExecuteSelect(sqlite, tableName, columnsToRetrieve, pkTable);
 
             if (statement.DataCount != 0)
             {
