@@ -36,7 +36,8 @@ namespace IxsaRix.LogPersisters
         /// <summary>
         /// Runs on a background task and returns without waiting, so the new limits apply to writes
         /// only after the task finishes. The first config is stored; later ones are merged into it
-        /// through UpdateConfig, under the lock, so no update is lost or read half done.
+        /// through UpdateConfig. The config and the rotator change under one lock, so no update is
+        /// lost or read half done.
         /// </summary>
         internal static void updateConfig(IPersistor newPersistorConfig, FileLogPersister fileLogPersistor)
         {
@@ -52,10 +53,7 @@ namespace IxsaRix.LogPersisters
                     {
                         properties.UpdateConfig(newPersistorConfig);
                     }
-                }
-                if (fileLogPersistor != null)
-                {
-                    lock (logRotatorLock)
+                    if (fileLogPersistor != null)
                     {
                         fileLogPersistor.logRotator.updateLogRotator(fileLogPersistor.getMaxNumberOfLogFiles(), fileLogPersistor.getMaxFileSize());
                     }
