@@ -1,4 +1,5 @@
 using System.Net.Http;
+using IxsaRix.Constants;
 using IxsaRix.LogUtils;
 using System;
 
@@ -44,7 +45,7 @@ namespace IxsaRix.NetworkPersistor
                     // The header is set on this request, so the current ClaimsToken is always the
                     // one sent and concurrent sends do not touch each other's headers.
                     HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, NetworkPersistorUtils.URL) { Content = new StringContent(payload) };
-                    request.Headers.Add("X-Lordevel-Authorization", NetworkPersistorUtils.ClaimsToken);
+                    request.Headers.Add(LoggerConstants.LORDEVEL_FABRIC_AUTHORIZATION_HEADER, NetworkPersistorUtils.ClaimsToken);
                     httpResponse = await httpClient.SendAsync(request);
 
                     httpResponse.EnsureSuccessStatusCode();
